@@ -1,0 +1,112 @@
+using AccessTokenHandler;
+using logHandler;
+using Newtonsoft.Json.Linq;
+using RestSharp;
+using System;
+using System.Collections.Generic;
+
+namespace O365GraphHelper
+{
+    /// <summary>
+    /// Reads one user's mail folders from Microsoft Graph, including hidden folders, and follows
+    /// nextLink pages.
+    /// </summary>
+    public class CGetMailFolders
+    {
+        /// <summary>
+        /// Folders are added to the caller's list. Returns false only when Graph answers with an
+        /// error; an exception is logged and still returns true.
+        /// </summary>
+        public bool GetMailFolders(CUserDetail cUserDetail, ref List<CMailFolderDetail> lMailFolders, string strClientId, string strClientSecret, string strTenantId, ref string strErrMsg, string strErrorFilePath)
+        {
+            try
+            {
+                // Null ends the do-while loop, and a page without a next link sets it back to
+                // null.
+                string odataNextLink = null;
+                string url = "https://graph.microsoft.com/v1.0/users/" + cUserDetail.UserPrincipalName + "/mailFolders/?includeHiddenFolders=true";
+                do 
+                {
+                    RestRequest request = new RestRequest();
+                    request.Method = RestSharp.Method.GET;
+
+                    // get the token 
+                    CGetAccessTokenForGraph cGetAccessTokenForGraph = new CGetAccessTokenForGraph();
+                    CLogger.GetInstance().processInfoLog("going for creating connection");
+                    // A token is fetched on every page. If it is null, nothing is requested and
+                    // odataNextLink keeps its old value.
+                    string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId,CEnumMethodType.SEND_MAIL,  ref strErrMsg, strErrorFilePath);
+                    if (acesstoken != null)
+                    {
+                        CLogger.GetInstance().processInfoLog("going for retrieving MailFolders");
+                        request.AddHeader("Authorization", "Bearer " + acesstoken);
+                        IRestResponse response = new RestClient(url).Execute(request);
+                        if (response.IsSuccessful)
+                        {
+                            var responseInJson = JObject.Parse(response.Content);
+
+                            foreach (var mailfolderJson in responseInJson["value"])
+                            {
+                                // The hard casts throw if any numeric or boolean field is missing,
+                                // and the outer catch then stops the listing.
+                                CMailFolderDetail mailfolderDetail = new CMailFolderDetail
+                                {
+                                    Id= (string)mailfolderJson["id"],
+                                    DisplayName = (string)mailfolderJson["displayName"],
+                                    ParentFolderId = (string)mailfolderJson["parentFolderId"],
+                                    ChildFolderCount = (int)mailfolderJson["childFolderCount"],
+                                    UnreadItemCount = (int)mailfolderJson["unreadItemCount"],
+                                    TotalItemCount = (int)mailfolderJson["totalItemCount"],
+                                    SizeInBytes = (long)mailfolderJson["sizeInBytes"],
+                                    IsHidden = (bool)mailfolderJson["isHidden"]
+                                };
+                                lMailFolders.Add(mailfolderDetail);
+                            }
+
+                            // The next link already carries the full query, so it replaces the URL
+                            // as it is.
+                            odataNextLink = (string)responseInJson["@odata.nextLink"];
+                            if(odataNextLink!=null)
+                            {
+                                url = odataNextLink;
+                            }
+                        }
+                        else
+                        {
+                            var responseInJson = JObject.Parse(response.Content);
+                            string errorinfo = (string)responseInJson["error"]["code"];
+                            // Both branches report the same licence message; only the else branch
+                            // adds a newline and writes it to the process log.
+                            if (errorinfo == "MailboxNotEnabledForRESTAPI")
+                            {
+                                strErrMsg = "User " + cUserDetail.DisplayName + " with user Principle Name " + cUserDetail.UserPrincipalName + " does not have valid Microsoft365 License";
+                            }
+                            else
+                            {
+                                strErrMsg = "User " + cUserDetail.DisplayName + " with user Principle Name " + cUserDetail.UserPrincipalName + " does not have valid Microsoft365 License" +"\n";
+                                CLogger.GetInstance().processInfoLog(strErrMsg);
+                            }
+                            return false;
+                        }
+                    }
+                } while (odataNextLink != null);
+            }
+            catch (Exception ex)
+            {
+                strErrMsg = ex.Message;
+                string sMessageDetail = ex.Message;
+                Exception inmost = ex;
+                // Adds each inner exception's message in turn. The stack trace comes from the
+                // outermost exception.
+                while (ex.InnerException != null)
+                {
+                    sMessageDetail = sMessageDetail + ex.InnerException.Message;
+                    ex = ex.InnerException;
+                }
+                sMessageDetail += "StackTrace" + inmost.StackTrace;
+                CLogger.GetInstance().WriteErrorLog(sMessageDetail);
+            }
+            return true;
+        }
+    }
+}
