@@ -70,7 +70,7 @@ namespace DataWriting
                     // an empty file.
                     foreach (var _UserDetail in lUserDetails)
                     {
-                        csv.WriteField(_UserDetail.ID);
+                        csv.WriteField(_UserDetail.id);
                         csv.WriteField(_UserDetail.UserPrincipalName);
                         csv.WriteField(_UserDetail.DisplayName);
                         csv.NextRecord();

@@ -37,7 +37,7 @@ namespace O365GraphHelper
                     CLogger.GetInstance().processInfoLog("going for creating connection");
                     // A token is fetched again on every page. If it comes back null no request is
                     // sent and odataNextLink keeps its old value.
-                    string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.SEND_MAIL,  ref strErrMsg, strErrorFilePath);
+                    string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.UsingRestClient,  ref strErrMsg, strErrorFilePath);
                     if (acesstoken != null)
                     {
                         CLogger.GetInstance().processInfoLog("going for retrieving MailFolders");

@@ -28,7 +28,7 @@ namespace O365GraphHelper
                 CGetAccessTokenForGraph cGetAccessTokenForGraph = new CGetAccessTokenForGraph();
                 // One token is fetched and reused for every page. If it is null or empty, an empty
                 // list is returned with no error set here.
-                string acesstoken = cGetAccessTokenForGraph.GetAccessToken(ClientId, ClientSecret, TenantId, CEnumMethodType.GET_USERS,  ref strErrorMessage, strStatusFilePath);
+                string acesstoken = cGetAccessTokenForGraph.GetAccessToken(ClientId, ClientSecret, TenantId, CEnumMethodType.UsingRestClient,  ref strErrorMessage, strStatusFilePath);
                 {
                     if (!string.IsNullOrEmpty(acesstoken))
                     {

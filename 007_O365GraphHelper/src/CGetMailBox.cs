@@ -26,7 +26,7 @@ namespace O365GraphHelper
             {
                 CGetAccessTokenForGraph cGetAccessTokenForGraph = new CGetAccessTokenForGraph();
                 CLogger.GetInstance().processInfoLog("going for creating connection");
-                string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.GET_USERS,  ref strErrMsg, strErrorFilePath);
+                string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.UsingRestClient,  ref strErrMsg, strErrorFilePath);
  
                 // get the mailbox of organization
                 string url = "https://graph.microsoft.com/v1.0/users?$select=creationType,displayName,givenName,id,userPrincipalName,mail,jobTitle,officeLocation,mobilePhone,preferredLanguage,surname,businessPhones" ; 
@@ -35,7 +35,7 @@ namespace O365GraphHelper
                 {
                     // This replaces the token fetched before the loop, so a fresh token is used
                     // for each page.
-                    acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.GET_USERS, ref strErrMsg, strErrorFilePath);
+                    acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.UsingRestClient, ref strErrMsg, strErrorFilePath);
                     RestClient restclient = new RestClient(url);
                     RestRequest restrequest = new RestRequest();
                     restrequest.Method = RestSharp.Method.GET;
@@ -65,7 +65,7 @@ namespace O365GraphHelper
                                     OfficeLocation = (string)userDetail["officeLocation"],
                                     UserPrincipalName = (string)userDetail["userPrincipalName"],
                                     Surname = (string)userDetail["surname"],
-                                    ID = (string)userDetail["id"]
+                                    id = (string)userDetail["id"]
                                 }).ToList().ForEach(userDetail =>
                                 {
                                 lUserDetails.Add(userDetail);
@@ -136,7 +136,7 @@ namespace O365GraphHelper
                 {
                     CGetAccessTokenForGraph cGetAccessTokenForGraph = new CGetAccessTokenForGraph();
                     CLogger.GetInstance().processInfoLog("going for creating connection");
-                    string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.GET_USERS,  ref strErrMsg, strErrorFilePath);
+                    string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.UsingRestClient,  ref strErrMsg, strErrorFilePath);
  
                     if (!string.IsNullOrEmpty(acesstoken))
                     {

@@ -26,7 +26,7 @@ namespace O365GraphHelper
                 CLogger.GetInstance().processInfoLog("going for creating connection");
                 // One token serves every page. If it is null, no request is sent and the loop runs
                 // once before exiting.
-                string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.GET_USERS,  ref strErrMsg, strErrorFilePath);
+                string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.UsingRestClient,  ref strErrMsg, strErrorFilePath);
                 string odataNextLink = string.Empty;
                 // $top=999 asks for large pages so a big tenant needs fewer requests.
                 string url = "https://graph.microsoft.com/v1.0/users?$top=999";
@@ -58,7 +58,7 @@ namespace O365GraphHelper
                                     OfficeLocation = (string)userDetail["officeLocation"],
                                     UserPrincipalName = (string)userDetail["userPrincipalName"],
                                     Surname = (string)userDetail["surname"],
-                                    ID = (string)userDetail["id"]
+                                    id = (string)userDetail["id"]
                                 }).ToList().ForEach(userDetail =>
                                 {
                                     lUserDetails.Add(userDetail);
