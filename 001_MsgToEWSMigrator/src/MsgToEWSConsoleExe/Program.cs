@@ -78,7 +78,7 @@ namespace MsgToEWSConsoleExe
             try
             {
                 CLogger.WriteInfoLog(String.Format("No of Arguments: {0}", args.Length));
-                if (args.Length < 8)
+                if (args.Length < 9)
                 {
                     CLogger.Write("Invalid aruments.");
                     // Environment.Exit ends the process, so the return after it is never reached.

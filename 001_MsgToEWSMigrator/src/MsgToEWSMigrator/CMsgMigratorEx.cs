@@ -69,7 +69,7 @@ namespace MsgToEWSMigrator
             }
         }
 
-        private void MigrateFolder(string strSrcFolderName, CAccessParameters accessParameters)
+        protected virtual void MigrateFolder(string strSrcFolderName, CAccessParameters accessParameters)
         {
             if (CReadStatusHandler.GetInstance().GetReadStatus() == CReadStatusHandler.ReadStatus.READ_STATUS_CANCELED)
             {
@@ -373,7 +373,7 @@ namespace MsgToEWSMigrator
 
 
 
-        private bool GetMailFolderInfo(string strSrcFolderName, out string rstrFolderName, out string rstrFolderType, out string rstrIsSystemOrRootFolder,
+        protected bool GetMailFolderInfo(string strSrcFolderName, out string rstrFolderName, out string rstrFolderType, out string rstrIsSystemOrRootFolder,
                                        out string rstrParentFolderName, out string rstrMailboxEmail, out string rstrRowIndex)
         {
             bool bRet = true;
