@@ -1,6 +1,6 @@
 // Stand-in for Aspose.Email (a paid library not served here), written from the project's calls.
 // Namespaces Aspose.Email.Clients, Aspose.Email.Clients.Exchange and
-// Aspose.Email.Clients.Exchange.WebService (the EWS client).
+// Aspose.Email.Clients.Exchange.WebService (the EWS client; its SOAP work is in EwsSoapClient.cs).
 using System.Collections.Generic;
 using Aspose.Email.Clients.Exchange;
 
@@ -87,10 +87,24 @@ namespace Aspose.Email.Clients.Exchange.WebService
     /// <summary>Factory for IEWSClient.</summary>
     public static class EWSClient
     {
-        /// <summary>Connects to an EWS endpoint. Not implemented yet (issue D).</summary>
+        /// <summary>
+        /// A client of the EWS endpoint at mailboxUri (EwsSoapClient.cs). With an
+        /// OAuthNetworkCredential the password is the bearer token and the user name the mailbox
+        /// (sent as X-AnchorMailbox). It reads the mailbox's well-known folders at once, so a bad
+        /// token or an unknown mailbox fails here with an ExchangeException.
+        /// </summary>
         public static IEWSClient GetEWSClient(string mailboxUri, System.Net.ICredentials credentials)
         {
-            throw new System.NotSupportedException("EWSClient.GetEWSClient is not implemented in the Aspose.Email stand-in yet (issue D).");
+            if (string.IsNullOrEmpty(mailboxUri))
+            {
+                throw new System.ArgumentNullException(nameof(mailboxUri));
+            }
+            System.Net.NetworkCredential credential = credentials as System.Net.NetworkCredential
+                ?? credentials?.GetCredential(new System.Uri(mailboxUri), "Bearer")
+                ?? throw new System.ArgumentNullException(nameof(credentials));
+            var client = new EwsSoapClient(mailboxUri, credential);
+            ExchangeMailboxInfo info = client.MailboxInfo;
+            return client;
         }
     }
 }
