@@ -62,7 +62,8 @@ public static class Ews
     public static void Map(WebApplication app)
     {
         var outlook = app.MapGroup("").RequireHost("outlook.office365.com");
-        outlook.MapPost("/EWS/Exchange.asmx", Soap);
+        // The handler writes its answer itself: a Task<IResult> handler would bind to RequestDelegate, which drops the IResult.
+        outlook.MapPost("/EWS/Exchange.asmx", async (HttpContext context) => await (await Soap(context)).ExecuteAsync(context));
         outlook.MapGet("/EWS/stored/{mailbox}", (string mailbox) =>
         {
             var user = FindUser(mailbox);
