@@ -75,10 +75,10 @@ answers() {
     [ "$(curl -s --noproxy '*' -m 5 -o /dev/null -w '%{http_code}' 'https://login.microsoftonline.com/common/discovery/instance?api-version=1.1')" = 200 ]
 }
 ours() {   # the pid file names a live server of this checkout
-    [ -s "$pidfile" ] && tr '\0' ' ' < "/proc/$(cat "$pidfile")/cmdline" 2>/dev/null | grep -qF "$dll"
+    [ -s "$pidfile" ] && tr '\0' ' ' 2>/dev/null < "/proc/$(cat "$pidfile")/cmdline" | grep -qF "$dll"
 }
 running_other() {   # the pid file names a live stand-in server (of this or another checkout)
-    [ -s "$pidfile" ] && tr '\0' ' ' < "/proc/$(cat "$pidfile")/cmdline" 2>/dev/null | grep -q 'GraphServer\.dll'
+    [ -s "$pidfile" ] && tr '\0' ' ' 2>/dev/null < "/proc/$(cat "$pidfile")/cmdline" | grep -q 'GraphServer\.dll'
 }
 
 (cd "$server" && dotnet build -c Release -nologo -v q >/dev/null) ||
