@@ -62,8 +62,8 @@ namespace SuiteTests
 
             RunListing(0, "wrong-secret", out int exitCode, out string status);
             Assert.Equal(2, exitCode);
-            Assert.Contains("Status: Failed", status);
-            Assert.Contains("Status_Message:", status);
+            Assert.StartsWith("Exit_Code: 2", status);
+            Assert.Contains("Status_Message: AADSTS7000215: Invalid client secret", status);
 
             RunListing(3, Suite.ClientSecret, out exitCode, out status);
             Assert.Equal(6, exitCode);
