@@ -1,6 +1,6 @@
 // Stand-in for Exchange Web Services (https://outlook.office365.com/EWS/Exchange.asmx), for tests on
 // this machine only. It answers the SOAP operations the suite's EWS clients send: GetFolder,
-// FindFolder, CreateFolder, CreateItem (MIME content, or an item's fields), MoveItem and FindItem,
+// FindFolder, CreateFolder, CreateItem (MIME content, or an item's fields) and MoveItem,
 // for a live token this server issued for https://outlook.office365.com. The mailbox is the
 // impersonated one (ExchangeImpersonation header), else the X-AnchorMailbox one; only the tenant's
 // users with a mailbox have one. Each mailbox gets an EWS folder tree with the distinguished folders
@@ -126,7 +126,6 @@ public static class Ews
                 "CreateFolder" => CreateFolder(mb, body),
                 "CreateItem" => CreateItem(mb, body),
                 "MoveItem" => MoveItem(mb, body),
-                "FindItem" => FindItem(mb, body),
                 _ => throw new Fault("ErrorInvalidRequest", $"The request is invalid: the operation '{body.Name.LocalName}' is not supported here."),
             };
             return Envelope(answer, 200);
@@ -272,18 +271,17 @@ public static class Ews
         }));
     }
 
-    // Shallow or Deep; the restriction may be IsEqualTo, IsNotEqualTo or Contains on folder:DisplayName
-    // (strings compared ignoring case, as Exchange does), or And/Or/Not of those.
+    // Shallow, with no restriction or an IsEqualTo on folder:DisplayName (compared ignoring case, as
+    // Exchange does): what the clients send.
     static XElement FindFolder(Mailbox mb, XElement op)
     {
-        bool deep = (string)op.Attribute("Traversal") == "Deep";
         var restriction = op.Element(M + "Restriction")?.Elements().FirstOrDefault();
         return Response("FindFolder", Ids(op.Element(M + "ParentFolderIds")).Select(id =>
         {
             var parent = ResolveFolder(mb, id);
             if (parent == null) return FolderNotFound("FindFolderResponseMessage");
             var owner = OwnerOf(mb, id);
-            var found = Descendants(owner, parent, deep).Where(f => Matches(restriction, f)).ToList();
+            var found = owner.Children("ewsFolder", parent.Id).Where(f => Matches(restriction, f)).ToList();
             return Success("FindFolderResponseMessage", new XElement(M + "RootFolder",
                 new XAttribute("IndexedPagingOffset", found.Count), new XAttribute("TotalItemsInView", found.Count),
                 new XAttribute("IncludesLastItemInRange", "true"),
@@ -291,40 +289,14 @@ public static class Ews
         }));
     }
 
-    static IEnumerable<Item> Descendants(Mailbox mb, Item folder, bool deep)
-    {
-        foreach (var child in mb.Children("ewsFolder", folder.Id).ToList())
-        {
-            yield return child;
-            if (deep)
-                foreach (var below in Descendants(mb, child, true)) yield return below;
-        }
-    }
-
     static bool Matches(XElement r, Item f)
     {
         if (r == null) return true;
-        switch (r.Name.LocalName)
-        {
-            case "And": return r.Elements().All(e => Matches(e, f));
-            case "Or": return r.Elements().Any(e => Matches(e, f));
-            case "Not": return !Matches(r.Elements().FirstOrDefault(), f);
-        }
         string field = (string)r.Element(T + "FieldURI")?.Attribute("FieldURI");
-        string value = (string)(r.Element(T + "Constant") ?? r.Element(T + "FieldURIOrConstant")?.Element(T + "Constant"))?.Attribute("Value");
-        string actual = field switch
-        {
-            "folder:DisplayName" => (string)f.Data["displayName"],
-            "folder:FolderClass" => (string)f.Data["folderClass"],
-            _ => throw new Fault("ErrorUnsupportedPathForQuery", $"The property {field} is not supported in a restriction here."),
-        };
-        return r.Name.LocalName switch
-        {
-            "IsEqualTo" => string.Equals(actual, value, StringComparison.OrdinalIgnoreCase),
-            "IsNotEqualTo" => !string.Equals(actual, value, StringComparison.OrdinalIgnoreCase),
-            "Contains" => actual?.Contains(value ?? "", StringComparison.OrdinalIgnoreCase) == true,
-            _ => throw new Fault("ErrorUnsupportedQueryFilter", $"The restriction {r.Name.LocalName} is not supported here."),
-        };
+        if (r.Name.LocalName != "IsEqualTo" || field != "folder:DisplayName")
+            throw new Fault("ErrorUnsupportedQueryFilter", $"The restriction {r.Name.LocalName} on {field} is not supported here.");
+        string value = (string)r.Element(T + "FieldURIOrConstant")?.Element(T + "Constant")?.Attribute("Value");
+        return string.Equals((string)f.Data["displayName"], value, StringComparison.OrdinalIgnoreCase);
     }
 
     static XElement CreateFolder(Mailbox mb, XElement op)
@@ -372,7 +344,7 @@ public static class Ews
             if (type == "CalendarItem") data["sendMeetingInvitations"] = (string)op.Attribute("SendMeetingInvitations");
             if (type == "Message") data["messageDisposition"] = (string)op.Attribute("MessageDisposition");
             var item = owner.Add("ewsItem", folder.Id, data);
-            return Success(name, new XElement(M + "Items", ItemElement(item, idOnly: true)));
+            return Success(name, new XElement(M + "Items", ItemElement(item)));
         }).ToList());
     }
 
@@ -390,38 +362,12 @@ public static class Ews
             // As on Exchange, the moved item has a new id.
             mb.Items.Remove(item);
             var moved = mb.Add("ewsItem", to.Id, item.Data);
-            return Success(name, new XElement(M + "Items", ItemElement(moved, idOnly: true)));
+            return Success(name, new XElement(M + "Items", ItemElement(moved)));
         }).ToList());
     }
 
-    static XElement FindItem(Mailbox mb, XElement op) =>
-        Response("FindItem", Ids(op.Element(M + "ParentFolderIds")).Select(id =>
-        {
-            var folder = ResolveFolder(mb, id);
-            if (folder == null) return FolderNotFound("FindItemResponseMessage");
-            var items = OwnerOf(mb, id).Children("ewsItem", folder.Id).ToList();
-            return Success("FindItemResponseMessage", new XElement(M + "RootFolder",
-                new XAttribute("IndexedPagingOffset", items.Count), new XAttribute("TotalItemsInView", items.Count),
-                new XAttribute("IncludesLastItemInRange", "true"),
-                new XElement(T + "Items", items.Select(i => ItemElement(i, idOnly: false)))));
-        }).ToList());
-
-    static XElement ItemElement(Item item, bool idOnly)
-    {
-        var d = item.Data;
-        return new XElement(T + (string)d["itemType"],
-            new XElement(T + "ItemId", new XAttribute("Id", item.Id), new XAttribute("ChangeKey", (string)d["changeKey"])),
-            idOnly ? null : new object[]
-            {
-                new XElement(T + "ParentFolderId", new XAttribute("Id", item.Parent)),
-                new XElement(T + "ItemClass", (string)d["itemClass"]),
-                new XElement(T + "Subject", (string)d["subject"] ?? ""),
-                new XElement(T + "DateTimeCreated", (string)d["dateTimeCreated"]),
-                (string)d["itemType"] == "CalendarItem" && d["start"] != null ? new XElement(T + "Start", (string)d["start"]) : null,
-                (string)d["itemType"] == "CalendarItem" && d["end"] != null ? new XElement(T + "End", (string)d["end"]) : null,
-                (string)d["itemType"] == "CalendarItem" && d["location"] != null ? new XElement(T + "Location", (string)d["location"]) : null,
-            });
-    }
+    static XElement ItemElement(Item item) => new(T + (string)item.Data["itemType"],
+        new XElement(T + "ItemId", new XAttribute("Id", item.Id), new XAttribute("ChangeKey", (string)item.Data["changeKey"])));
 
     // ---- item content ----
 
@@ -482,22 +428,22 @@ public static class Ews
             int vcal = mime.IndexOf("BEGIN:VCALENDAR", StringComparison.OrdinalIgnoreCase);
             if (vcal >= 0 && (type == "CalendarItem" || vcal == 0))
             {
-                var ev = ICalendarEvent(mime[vcal..]);
-                data["subject"] ??= ev.GetValueOrDefault("SUMMARY");
-                data["start"] ??= ev.GetValueOrDefault("DTSTART");
-                data["end"] ??= ev.GetValueOrDefault("DTEND");
-                data["location"] ??= ev.GetValueOrDefault("LOCATION");
-                data["uid"] = ev.GetValueOrDefault("UID");
-                data["organizer"] = ev.GetValueOrDefault("ORGANIZER");
+                var ev = Ical.Net.Calendar.Load(mime[vcal..]).Events.First();
+                data["subject"] ??= ev.Summary;
+                data["start"] ??= IcsDate(ev.DtStart);
+                data["end"] ??= IcsDate(ev.DtEnd);
+                data["location"] ??= ev.Location;
+                data["uid"] = ev.Uid;
+                data["organizer"] = ev.Organizer?.Value?.OriginalString is string o ? Regex.Replace(o, "^mailto:", "", RegexOptions.IgnoreCase) : null;
             }
             else
             {
-                var headers = MimeHeaders(mime);
-                data["subject"] ??= headers.GetValueOrDefault("subject") ?? "";
-                data["from"] = headers.GetValueOrDefault("from");
-                data["to"] = headers.GetValueOrDefault("to");
-                data["date"] = headers.GetValueOrDefault("date");
-                data["internetMessageId"] = headers.GetValueOrDefault("message-id");
+                var message = MimeKit.MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(mime)));
+                data["subject"] ??= message.Subject ?? "";
+                data["from"] = message.From.ToString();
+                data["to"] = message.To.ToString();
+                data["date"] = message.Headers[MimeKit.HeaderId.Date];
+                data["internetMessageId"] = message.MessageId;
             }
             data["mimeContent"] = mime;
         }
@@ -505,92 +451,8 @@ public static class Ews
         return data;
     }
 
-    // The first VEVENT's properties (unfolded, unescaped); dates as "yyyy-MM-ddTHH:mm:ssZ" (UTC), or
-    // "yyyy-MM-dd" for a VALUE=DATE.
-    static Dictionary<string, string> ICalendarEvent(string ics)
-    {
-        var result = new Dictionary<string, string>();
-        bool inEvent = false;
-        foreach (var line in Regex.Replace(ics, @"\r?\n[ \t]", "").Split('\n').Select(l => l.TrimEnd('\r')))
-        {
-            if (line.Equals("BEGIN:VEVENT", StringComparison.OrdinalIgnoreCase)) { inEvent = true; continue; }
-            if (line.Equals("END:VEVENT", StringComparison.OrdinalIgnoreCase)) break;
-            int colon = line.IndexOf(':');
-            if (!inEvent || colon < 0) continue;
-            string[] nameAndParams = line[..colon].Split(';');
-            string name = nameAndParams[0].ToUpperInvariant(), value = line[(colon + 1)..];
-            if (result.ContainsKey(name) || name.StartsWith("BEGIN") || name.StartsWith("END")) continue;
-            if (name is "DTSTART" or "DTEND")
-            {
-                string tzid = nameAndParams.Skip(1).FirstOrDefault(p => p.StartsWith("TZID=", StringComparison.OrdinalIgnoreCase))?[5..].Trim('"');
-                value = IcsDate(value, tzid);
-            }
-            else if (name is "ORGANIZER")
-                value = Regex.Replace(value, "^mailto:", "", RegexOptions.IgnoreCase);
-            else
-                value = Regex.Replace(value, @"\\([nN\\;,])", m => m.Groups[1].Value is "n" or "N" ? "\n" : m.Groups[1].Value);
-            result[name] = value;
-        }
-        return result;
-    }
-
-    static string IcsDate(string value, string tzid)
-    {
-        var c = CultureInfo.InvariantCulture;
-        if (DateTime.TryParseExact(value, "yyyyMMdd", c, DateTimeStyles.None, out var day))
-            return day.ToString("yyyy-MM-dd", c);
-        if (DateTime.TryParseExact(value, "yyyyMMdd'T'HHmmss'Z'", c, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var utc))
-            return utc.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", c);
-        if (DateTime.TryParseExact(value, "yyyyMMdd'T'HHmmss", c, DateTimeStyles.None, out var local))
-        {
-            TimeZoneInfo zone = TimeZoneInfo.Utc;
-            try { if (tzid != null) zone = TimeZoneInfo.FindSystemTimeZoneById(tzid); } catch (Exception) { }
-            return TimeZoneInfo.ConvertTimeToUtc(local, zone).ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", c);
-        }
-        return value;
-    }
-
-    // The top-level header fields of a MIME message (names in lower case), unfolded, with RFC 2047
-    // encoded words decoded.
-    static Dictionary<string, string> MimeHeaders(string mime)
-    {
-        var result = new Dictionary<string, string>();
-        int end = mime.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-        if (end < 0) end = mime.IndexOf("\n\n", StringComparison.Ordinal);
-        string head = Regex.Replace(end < 0 ? mime : mime[..end], @"\r?\n[ \t]+", " ");
-        foreach (var line in head.Split('\n'))
-        {
-            int colon = line.IndexOf(':');
-            if (colon <= 0) continue;
-            string name = line[..colon].Trim().ToLowerInvariant();
-            if (!result.ContainsKey(name)) result[name] = DecodeWords(line[(colon + 1)..].Trim());
-        }
-        return result;
-    }
-
-    static string DecodeWords(string text) =>
-        Regex.Replace(Regex.Replace(text, @"(=\?[^?]+\?[BbQq]\?[^?]*\?=)\s+(?==\?)", "$1"), @"=\?([^?]+)\?([BbQq])\?([^?]*)\?=", m =>
-        {
-            try
-            {
-                var encoding = Encoding.GetEncoding(m.Groups[1].Value.Split('*')[0]);
-                byte[] bytes = m.Groups[2].Value is "B" or "b"
-                    ? Convert.FromBase64String(m.Groups[3].Value)
-                    : Q(m.Groups[3].Value);
-                return encoding.GetString(bytes);
-            }
-            catch (Exception) { return m.Value; }
-        });
-
-    static byte[] Q(string text)
-    {
-        var bytes = new List<byte>();
-        for (int i = 0; i < text.Length; i++)
-        {
-            if (text[i] == '_') bytes.Add(0x20);
-            else if (text[i] == '=' && i + 2 < text.Length) { bytes.Add(Convert.ToByte(text.Substring(i + 1, 2), 16)); i += 2; }
-            else bytes.Add((byte)text[i]);
-        }
-        return bytes.ToArray();
-    }
+    // "yyyy-MM-ddTHH:mm:ssZ" (UTC), or "yyyy-MM-dd" for an all-day date.
+    static string IcsDate(Ical.Net.DataTypes.CalDateTime date) => date == null ? null
+        : date.HasTime ? date.AsUtc.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture)
+        : date.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 }
