@@ -318,20 +318,11 @@ namespace MsgToEWSMigrator
                     MailMessage message = msg.ToMailMessage(mailconversionOptions);
 
                     client.AppendMessage(strFolderURI, message);
-                    try
-                    {
-                        // The source file is deleted only after AppendMessage has returned, so a
-                        // failed upload leaves it in place for a later run. If the delete fails,
-                        // the item is already in the mailbox and is still counted as a success, so
-                        // a rerun would upload it a second time.
-                        File.Delete(msgFile);
-                    }
-                    catch (Exception e)
-                    {
-                        string logMsg = "Failed to delete msg file." +  e.ToString() + "\n";
-                        CLogger.Write(logMsg);
-                        CLogger.WriteInfoLog(logMsg);
-                    }
+                    // The source file is deleted only after AppendMessage has returned, so a
+                    // failed upload leaves it in place for a later run. If the delete fails,
+                    // the item is already in the mailbox and is still counted as a success, so
+                    // a rerun would upload it a second time.
+                    DeleteMsgFile(msgFile);
 
                     ++folderStatusInfo.m_iSuccessCount;
                 }
@@ -372,6 +363,23 @@ namespace MsgToEWSMigrator
         }
 
 
+
+        /// <summary>
+        /// Deletes a migrated .msg file; a failure is only logged.
+        /// </summary>
+        protected static void DeleteMsgFile(string msgFile)
+        {
+            try
+            {
+                File.Delete(msgFile);
+            }
+            catch (Exception e)
+            {
+                string logMsg = "Failed to delete msg file." +  e.ToString() + "\n";
+                CLogger.Write(logMsg);
+                CLogger.WriteInfoLog(logMsg);
+            }
+        }
 
         protected bool GetMailFolderInfo(string strSrcFolderName, out string rstrFolderName, out string rstrFolderType, out string rstrIsSystemOrRootFolder,
                                        out string rstrParentFolderName, out string rstrMailboxEmail, out string rstrRowIndex)

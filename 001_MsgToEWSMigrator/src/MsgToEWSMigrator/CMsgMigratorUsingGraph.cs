@@ -149,16 +149,7 @@ namespace MsgToEWSMigrator
 
                     if (bResult)
                     {
-                        try
-                        {
-                            File.Delete(msgFile);
-                        }
-                        catch (Exception e)
-                        {
-                            string logMsg = "Failed to delete msg file." + e.ToString() + "\n";
-                            CLogger.Write(logMsg);
-                            CLogger.WriteInfoLog(logMsg);
-                        }
+                        DeleteMsgFile(msgFile);
                     }
                 }
                 catch (Exception e)
