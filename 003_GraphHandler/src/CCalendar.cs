@@ -1024,8 +1024,8 @@ namespace GraphHandler
                         if (recurrencePatternDyn.GetType().GetProperty("DayOfWeek") != null)
                         {
                             // DayOfWeek is a flags value, and its combined ToString lists the
-                            // names separated by commas.
-                            string[] daysOfWeek = ((string)recurrencePatternDyn.DayOfWeek.ToString()).Split(',');
+                            // names separated by ", "; each name is trimmed.
+                            string[] daysOfWeek = ((string)recurrencePatternDyn.DayOfWeek.ToString()).Split(',').Select(x => x.Trim()).ToArray();
                             patternobj.daysOfWeek = daysOfWeek;
                         }
                         recurrenceobj.pattern = patternobj;
