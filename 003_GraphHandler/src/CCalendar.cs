@@ -248,6 +248,10 @@ namespace GraphHandler
                             url = "";
                         }
                     }
+                    else
+                    {
+                        nextlink = string.Empty;
+                    }
 
 
                 } while (!string.IsNullOrEmpty(nextlink));
@@ -342,7 +346,8 @@ namespace GraphHandler
                 // logged, so nothing is sent.
                 if (requestBody != string.Empty)
                 {
-                   // The loop repeats only while RetrySend is true.
+                   // The loop repeats only while RetrySend is true: a failed POST is made
+                   // again, at most six times in all.
                    do
                     { 
                         RestClient client = new RestClient("https://graph.microsoft.com/v1.0/Users/" + userEmail + "/calendars/" + calendarfolderId + "/events");
@@ -379,6 +384,7 @@ namespace GraphHandler
                             var errormsg = foldercreated["error"]["message"].ToString();
                             Error = "ErrorCode: " + errorcode + "\r\nErrorMessage: " + errormsg + "\r\nStatusCode: " + statuscode + "\r\nStatusDescription: " + statusdescription;
                             logger.WriteMigrationLog(string.Format("Error Occur While Creating Calendar Appointment:  {0}   {1}", Error, DateTime.Now));
+                            RetrySend = true;
                             if (Retryimeout >= 5)
                             {
                                 RetrySend = false;
@@ -512,13 +518,11 @@ namespace GraphHandler
                     myObject.Remove("lastModifiedDateTime");
                     myObject.Remove("createdDateTime");
                 }
-                // The JObject is serialized back only in this branch. The removals above reach
-                // requestBody only when there are also no extended properties.
                 if (eventPropertyobj.singleValueExtendedProperties.Count <= 0)
                 {
                     myObject.Remove("singleValueExtendedProperties");
-                    requestBody = JsonConvert.SerializeObject(myObject);
                 }
+                requestBody = JsonConvert.SerializeObject(myObject);
 
             }
             catch (Exception ex)
@@ -606,13 +610,12 @@ namespace GraphHandler
                 {
                     DTime startusertime = new DTime();
                     DTime endusertime = new DTime();
-                    // ToLocalTime uses the time zone of the machine running the migration. The
-                    // zone label is the DateTimeKind name ("Utc", "Local" or "Unspecified"), not a
-                    // zone id.
-                    startusertime.dateTime = mapiCalendarobjtobj.StartDate.ToLocalTime();
+                    // The clock value is sent as it stands. The zone label is the DateTimeKind
+                    // name ("Utc", "Local" or "Unspecified"), not a zone id.
+                    startusertime.dateTime = mapiCalendarobjtobj.StartDate;
                     startusertime.timeZone = mapiCalendarobjtobj.StartDate.Kind.ToString();
 
-                    endusertime.dateTime = mapiCalendarobjtobj.EndDate.ToLocalTime();
+                    endusertime.dateTime = mapiCalendarobjtobj.EndDate;
                     endusertime.timeZone = mapiCalendarobjtobj.EndDate.Kind.ToString();
                     eventPropertyobj.start = startusertime;
                     eventPropertyobj.end = endusertime;

@@ -359,11 +359,10 @@ namespace GraphHandler
                 // A failed POST is retried with a 10-second pause, or a growing pause when
                 // throttled. Once count reaches 5 the method returns false, so the message is
                 // posted at most 6 times.
+                // Set once, so each throttled retry waits twice as long as the one before.
+                int milliseconds = 10000;//10 Second
                 do
                 {
-                    // This is reset on every pass of the loop, so the doubling below never takes
-                    // effect across retries. Every throttled retry waits 60 seconds.
-                    int milliseconds = 10000;//10 Second
 
                     var client = new RestClient("https://graph.microsoft.com/v1.0/Users/" + userEmail + "/mailfolders/" + mailfolderId + "/messages");
                     var request = new RestRequest(Method.POST);

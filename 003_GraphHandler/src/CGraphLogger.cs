@@ -107,10 +107,11 @@ namespace GraphHandler
                 strBuilder.AppendLine(strMessage);
 
 
+                lock (m_LockMigrationFile)
                 using (StreamWriter strWriter = new StreamWriter(strFile, true))
                 {
-                    // The header flag is one per instance but is shared by every file WriteMessage
-                    // writes to. Only the first file written in a run gets the header.
+                    // Each file gets the header when it is first written, while it is still empty.
+                    isHeaderCreatedForErrorLog = strWriter.BaseStream.Length > 0;
                     if (!isHeaderCreatedForErrorLog)
                     {
                         strWriter.WriteLine("[Date Time] , [File Name & Method Name & Line Number] , [Error Message]");
@@ -138,24 +139,25 @@ namespace GraphHandler
                 {
                     // Append mode creates the file if it is missing. The lock serializes writers
                     // in this process only.
-                    FileStream filestreamForMigration = new FileStream(m_strMigrationLogFile, FileMode.Append);
-                    StreamWriter streamWriterForMigration = new StreamWriter(filestreamForMigration);
-
-                    streamWriterForMigration.Write(string.Format("[{0}] , ", dateTime));
-                    streamWriterForMigration.Write("[" + source + "] , ");
-                    streamWriterForMigration.Write("[" + destination + "] , ");
-                    streamWriterForMigration.Write("[" + status + "]");
-                    // Only the exact empty string skips the detail line; a null errorDetail still
-                    // writes it.
-                    if (errorDetail != "")
+                    using (FileStream filestreamForMigration = new FileStream(m_strMigrationLogFile, FileMode.Append))
+                    using (StreamWriter streamWriterForMigration = new StreamWriter(filestreamForMigration))
                     {
+                        streamWriterForMigration.Write(string.Format("[{0}] , ", dateTime));
+                        streamWriterForMigration.Write("[" + source + "] , ");
+                        streamWriterForMigration.Write("[" + destination + "] , ");
+                        streamWriterForMigration.Write("[" + status + "]");
+                        // Only the exact empty string skips the detail line; a null errorDetail still
+                        // writes it.
+                        if (errorDetail != "")
+                        {
+                            streamWriterForMigration.WriteLine();
+                            streamWriterForMigration.WriteLine("[ Error Detail : " + errorDetail + " ]");
+                        }
                         streamWriterForMigration.WriteLine();
-                        streamWriterForMigration.WriteLine("[ Error Detail : " + errorDetail + " ]");
+                        streamWriterForMigration.WriteLine();
+                        streamWriterForMigration.Close();
+                        filestreamForMigration.Close();
                     }
-                    streamWriterForMigration.WriteLine();
-                    streamWriterForMigration.WriteLine();
-                    streamWriterForMigration.Close();
-                    filestreamForMigration.Close();
                 }
             }
             catch (Exception ex)
@@ -170,13 +172,13 @@ namespace GraphHandler
         }
 
         /// <summary>
-        /// This overload and the one below do not take the migration lock, so they can interleave
-        /// with locked writes.
+        /// This overload and the one below take the migration lock too.
         /// </summary>
         public void WriteMigrationLog(DateTime dateTime, string message)
         {
             try
             {
+                lock (m_LockMigrationFile)
                 using (StreamWriter strWriter = new StreamWriter(m_strMigrationLogFile, true))
                 {
                     strWriter.Write(string.Format("[{0}]", dateTime));
@@ -195,6 +197,7 @@ namespace GraphHandler
         {
             try
             {
+                lock (m_LockMigrationFile)
                 using (StreamWriter strWriter = new StreamWriter(m_strMigrationLogFile, true))
                 {
                     strWriter.Write(message);
@@ -230,22 +233,26 @@ namespace GraphHandler
 
         /// <summary>
         /// Calls that pass only a string resolve to the one-parameter overload above; this one runs
-        /// only when option is given. It has no try/catch, so I/O errors reach the caller.
+        /// only when option is given. Like the other logs, it keeps its I/O errors to itself.
         /// </summary>
         public void WriteDebugLog(string strMessage, int option = 1)
         {
-
-            string sFilePath = Path.Combine(@"D:\", "GUIDEBUG.txt");
-
-            using (FileStream fsGlobalLog = new FileStream(sFilePath, FileMode.Append))
+            try
             {
+                string sFilePath = Path.Combine(@"D:\", "GUIDEBUG.txt");
 
-                using (StreamWriter swGlobalLog = new StreamWriter(fsGlobalLog))
+                using (FileStream fsGlobalLog = new FileStream(sFilePath, FileMode.Append))
                 {
-                    swGlobalLog.WriteLine(DateTime.Now.ToString() + " " + strMessage);
+                    using (StreamWriter swGlobalLog = new StreamWriter(fsGlobalLog))
+                    {
+                        swGlobalLog.WriteLine(DateTime.Now.ToString() + " " + strMessage);
+                    }
                 }
             }
-
+            catch (Exception ex)
+            {
+                string str = ex.Message;
+            }
         }
 
         public void WriteErrorLog(string message, string strProjectGuid, string strJobGuid, string strSessionId, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0)

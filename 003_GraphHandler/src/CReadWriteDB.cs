@@ -69,10 +69,10 @@ namespace GraphHandler
                 string strErrorMessage = ex.Message;
                 while (ex.InnerException != null)
                 {
-                    // The outer message is added again on each pass rather than the inner one. The
-                    // stack trace logged is from the innermost exception.
-                    strErrorMessage += ex.Message;
+                    // Each inner message is added in turn. The stack trace logged is from the
+                    // innermost exception.
                     ex = ex.InnerException;
+                    strErrorMessage += ex.Message;
                 }
                 CGraphLogger.GetInstance().WriteErrorLog(string.Format(" {0} {1}  {2}", strErrorMessage, ex.StackTrace, DateTime.Now));
             }
@@ -91,16 +91,16 @@ namespace GraphHandler
                 string strErrorMessage = ex.Message;
                 while (ex.InnerException != null)
                 {
-                    strErrorMessage += ex.Message;
                     ex = ex.InnerException;
+                    strErrorMessage += ex.Message;
                 }
                 CGraphLogger.GetInstance().WriteErrorLog(string.Format(" {0} {1}  {2}", strErrorMessage, ex.StackTrace, DateTime.Now));
             }
         }
 
         /// <summary>
-        /// Returns true only if the file existed before opening; opening a missing file creates it,
-        /// and the caller should then call CreateTable.
+        /// Returns true only if the file existed before opening and opened; opening a missing file
+        /// creates it, and the caller should then call CreateTable.
         /// </summary>
         public bool OpenDb()
         {
@@ -116,12 +116,12 @@ namespace GraphHandler
             }
             catch (Exception ex)
             {
-
+                bOpened = false;
                 string strErrorMessage = ex.Message;
                 while (ex.InnerException != null)
                 {
-                    strErrorMessage += ex.Message;
                     ex = ex.InnerException;
+                    strErrorMessage += ex.Message;
                 }
                 CGraphLogger.GetInstance().WriteErrorLog(string.Format(" {0} {1}  {2}", strErrorMessage, ex.StackTrace, DateTime.Now));
             }
@@ -138,24 +138,23 @@ namespace GraphHandler
                
                 // m_strFileName is never assigned here, so every instance uses the same mutex
                 // name, and all databases share one lock across processes.
-                if (Mutex.TryOpenExisting("MutexForMigrationDbFile_" + m_strFileName, out m_MutexForMigrationDbFile))
-                    m_MutexForMigrationDbFile = Mutex.OpenExisting("MutexForMigrationDbFile_" + m_strFileName);
-                else
+                if (!Mutex.TryOpenExisting("MutexForMigrationDbFile_" + m_strFileName, out m_MutexForMigrationDbFile))
                     m_MutexForMigrationDbFile = new Mutex(false, "MutexForMigrationDbFile_" + m_strFileName);
                 // WaitOne blocks with no timeout. The flag is recorded so the finally block
                 // releases only a mutex it actually holds.
                 m_bIsMutexAccuired = m_MutexForMigrationDbFile.WaitOne();
 
-                var sqlCommand = new SQLiteCommand("select [Source Item Internet Message Id] from SourceFolderMessages" +
+                using (var sqlCommand = new SQLiteCommand("select [Source Item Internet Message Id] from SourceFolderMessages" +
                                                    " where [Source Item Internet Message Id] == @messageId",
-                    m_Connection);
-                // A null ID is matched as an empty string instead of failing.
-                sqlCommand.Parameters.AddWithValue("@messageId", strInternetMessageId ?? string.Empty);
-                // Any returned row means the ID exists. The reader is not disposed, so it stays
-                // open until collected.
-                SQLiteDataReader reader = sqlCommand.ExecuteReader();
-                while (reader.Read())
-                    bIsExistInDb = true;
+                    m_Connection))
+                {
+                    // A null ID is matched as an empty string instead of failing.
+                    sqlCommand.Parameters.AddWithValue("@messageId", strInternetMessageId ?? string.Empty);
+                    // Any returned row means the ID exists.
+                    using (SQLiteDataReader reader = sqlCommand.ExecuteReader())
+                        while (reader.Read())
+                            bIsExistInDb = true;
+                }
             }
             catch (Exception ex)
             {
@@ -163,8 +162,8 @@ namespace GraphHandler
                 string strErrorMessage = ex.Message;
                 while (ex.InnerException != null)
                 {
-                    strErrorMessage += ex.Message;
                     ex = ex.InnerException;
+                    strErrorMessage += ex.Message;
                 }
                 CGraphLogger.GetInstance().WriteErrorLog(string.Format(" {0} {1}  {2}", strErrorMessage, ex.StackTrace, DateTime.Now));
             }
@@ -175,6 +174,7 @@ namespace GraphHandler
                     m_bIsMutexAccuired = false;
                     m_MutexForMigrationDbFile.ReleaseMutex();
                 }
+                m_MutexForMigrationDbFile?.Dispose();
             }
             return bIsExistInDb;
         }
@@ -189,9 +189,7 @@ namespace GraphHandler
             try
             {
 
-                if (Mutex.TryOpenExisting("MutexForMigrationDbFile_" + m_strFileName, out m_MutexForMigrationDbFile))
-                    m_MutexForMigrationDbFile = Mutex.OpenExisting("MutexForMigrationDbFile_" + m_strFileName);
-                else
+                if (!Mutex.TryOpenExisting("MutexForMigrationDbFile_" + m_strFileName, out m_MutexForMigrationDbFile))
                     m_MutexForMigrationDbFile = new Mutex(false, "MutexForMigrationDbFile_" + m_strFileName);
                 m_bIsMutexAccuired = m_MutexForMigrationDbFile.WaitOne();
                 if (!(string.IsNullOrEmpty(strInternetMessageId)))
@@ -209,8 +207,8 @@ namespace GraphHandler
                 string strErrorMessage = ex.Message;
                 while (ex.InnerException != null)
                 {
-                    strErrorMessage += ex.Message;
                     ex = ex.InnerException;
+                    strErrorMessage += ex.Message;
                 }
                 CGraphLogger.GetInstance().WriteErrorLog(string.Format(" {0} {1}  {2}", strErrorMessage, ex.StackTrace, DateTime.Now));
             }
@@ -221,6 +219,7 @@ namespace GraphHandler
                     m_bIsMutexAccuired = false;
                     m_MutexForMigrationDbFile.ReleaseMutex();
                 }
+                m_MutexForMigrationDbFile?.Dispose();
             }
             return false;
         }
@@ -229,9 +228,7 @@ namespace GraphHandler
         {
             try
             {
-                if (Mutex.TryOpenExisting("MutexForMigrationDbFile_" + m_strFileName, out m_MutexForMigrationDbFile))
-                    m_MutexForMigrationDbFile = Mutex.OpenExisting("MutexForMigrationDbFile_" + m_strFileName);
-                else
+                if (!Mutex.TryOpenExisting("MutexForMigrationDbFile_" + m_strFileName, out m_MutexForMigrationDbFile))
                     m_MutexForMigrationDbFile = new Mutex(false, "MutexForMigrationDbFile_" + m_strFileName);
                 m_bIsMutexAccuired = m_MutexForMigrationDbFile.WaitOne();
 
@@ -253,8 +250,8 @@ namespace GraphHandler
                 string strErrorMessage = ex.Message;
                 while (ex.InnerException != null)
                 {
-                    strErrorMessage += ex.Message;
                     ex = ex.InnerException;
+                    strErrorMessage += ex.Message;
                 }
                 CGraphLogger.GetInstance().WriteErrorLog(string.Format(" {0} {1}  {2}", strErrorMessage, ex.StackTrace, DateTime.Now));
             }
@@ -265,6 +262,7 @@ namespace GraphHandler
                     m_bIsMutexAccuired = false;
                     m_MutexForMigrationDbFile.ReleaseMutex();
                 }
+                m_MutexForMigrationDbFile?.Dispose();
             }
             return false;
         }
@@ -282,8 +280,8 @@ namespace GraphHandler
                 string strErrorMessage = ex.Message;
                 while (ex.InnerException != null)
                 {
-                    strErrorMessage += ex.Message;
                     ex = ex.InnerException;
+                    strErrorMessage += ex.Message;
                 }
                 CGraphLogger.GetInstance().WriteErrorLog(string.Format(" {0} {1}  {2}", strErrorMessage, ex.StackTrace, DateTime.Now));
             }

@@ -105,6 +105,7 @@ namespace GraphHandler
                     }
                     else
                     {
+                        strError = _response.Content;
                         nextURL = string.Empty;
                     }
 
@@ -218,13 +219,14 @@ namespace GraphHandler
                             var errorCode = o["error"]["code"].ToString();
                             var errorMessage = o["error"]["message"].ToString();
                             Error = "ErrorCode: " + errorCode + "\r\nErrorMessage: " + errorMessage + "\r\nStatusCode: " + statusCode + "\r\nStatusDescription: " + statusDescription;
+                            bCondi = true;
                             if (iCountRetrying >= 2)
                             {
                                 bCondi = false;
                             }
                             Logger.WriteMigrationLog( $"Error Occur While Creating Task Retrying: {iCountRetrying}: {DateTime.Now}");
                             // After a failed post the thread waits 10 seconds before the loop
-                            // condition is checked.
+                            // condition is checked. The post is made at most three times.
                             System.Threading.Thread.Sleep(10000);
                             iCountRetrying++;
                         }
@@ -378,13 +380,11 @@ namespace GraphHandler
                 if (dt.ToString("yyyy-MM-ddTHH:mm:ssZ") != "0001-01-01T00:00:00Z")
                 {
                     DTime startTime = new DTime();
-                    // The "Z" in the format is a literal character, not a conversion. The clock
-                    // value is written as it stands, whatever its Kind, for example
-                    // 2021-03-04T09:30:00Z.
-                    startTime.dateTime = dt.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    // The zone sent is the DateTimeKind name ("Utc", "Local" or "Unspecified"),
-                    // not a converted offset.
-                    startTime.timeZone = dt.Kind.ToString();
+                    // The value is converted to UTC (a Local or Unspecified Kind counts as local
+                    // time) before the literal "Z" is written, for example 2021-03-04T09:30:00Z.
+                    startTime.dateTime = dt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    // The zone sent is therefore always "UTC".
+                    startTime.timeZone = "UTC";
                     taskPropertyobj.startDateTime = startTime;
                 }
 
@@ -393,8 +393,8 @@ namespace GraphHandler
                 if (dt.ToString("yyyy-MM-ddTHH:mm:ssZ") != "0001-01-01T00:00:00Z")
                 {
                     DTime dueTime = new DTime();
-                    dueTime.dateTime = dt.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    dueTime.timeZone = dt.Kind.ToString();
+                    dueTime.dateTime = dt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    dueTime.timeZone = "UTC";
                     taskPropertyobj.dueDateTime = dueTime;
                 }
 
@@ -403,8 +403,8 @@ namespace GraphHandler
                 if (dt.ToString("yyyy-MM-ddTHH:mm:ssZ") != "0001-01-01T00:00:00Z")
                 {
                     DTime completedTime = new DTime();
-                    completedTime.dateTime = dt.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    completedTime.timeZone = dt.Kind.ToString();
+                    completedTime.dateTime = dt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    completedTime.timeZone = "UTC";
                     taskPropertyobj.completedDateTime = completedTime;
                 }
 
@@ -417,8 +417,8 @@ namespace GraphHandler
                     if (dt.ToString("yyyy-MM-ddTHH:mm:ssZ") != "0001-01-01T00:00:00Z")
                     {
                         DTime reminderTime = new DTime();
-                        reminderTime.dateTime = dt.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                        reminderTime.timeZone = dt.Kind.ToString();
+                        reminderTime.dateTime = dt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                        reminderTime.timeZone = "UTC";
                         taskPropertyobj.reminderDateTime = reminderTime;
                     }
                 }
@@ -770,7 +770,7 @@ namespace GraphHandler
                                 string json = keyValue.Value.GetValue()?.ToString();
                                 if (json != null)
                                 {
-                                    checkProperty checkListProperyObj = JsonConvert.DeserializeObject<checkProperty>(json);
+                                    checkProperty checkListProperyObj = JsonConvert.DeserializeObject<checkProperty>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                                     if (checkListProperyObj.value.Count > 0)
                                     {
                                         foreach (CheckListDesrializeProperty desrialObj in checkListProperyObj.value)
@@ -778,9 +778,10 @@ namespace GraphHandler
                                             CheckListProperty checkListPropery = new CheckListProperty();
                                             checkListPropery.displayName = desrialObj.Subject;
                                             checkListPropery.isChecked = desrialObj.IsCompleted;
-                                            // CompletedDateTime is turned to text with the current
-                                            // culture's default format, not an ISO format.
-                                            checkListPropery.checkedDateTime = desrialObj.CompletedDateTime.ToString();
+                                            // CompletedDateTime is read as the text it stands as
+                                            // (dates are not parsed above), and is sent only for a
+                                            // checked item.
+                                            checkListPropery.checkedDateTime = desrialObj.IsCompleted ? desrialObj.CompletedDateTime : null;
                                             propertyList.Add(checkListPropery);
                                         }
                                         // Only the first matching property that has at least one

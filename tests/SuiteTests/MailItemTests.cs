@@ -119,9 +119,15 @@ namespace SuiteTests
             Assert.NotEmpty(new CCalendar().GetGroupCalendar(User, token));
 
             MapiMessage msg = MapiMessage.FromFile(MsgFiles.Appointment(Suite.NewFolder(), "Review"));
-            Assert.True(new CCalendar().CreateAppointment(User, token, calendar, (MapiCalendar)msg.ToMapiMessageItem(), 5, ref err), err);
-
-            JToken appointment = Suite.List("users/" + User + "/calendars/" + calendar + "/events").Single();
+            JToken appointment = null;
+            // Migrated on a machine east of UTC, the start keeps its clock value under its "Utc" label.
+            Suite.InZone("Asia/Tokyo", () =>
+            {
+                Assert.True(new CCalendar().CreateAppointment(User, token, calendar, (MapiCalendar)msg.ToMapiMessageItem(), 5, ref err), err);
+                appointment = Suite.List("users/" + User + "/calendars/" + calendar + "/events").Single();
+                Assert.Equal(new DateTime(2024, 5, 6, 14, 0, 0), (DateTime)appointment["start"]["dateTime"]);
+            });
+            Assert.Equal("Utc", (string)appointment["start"]["timeZone"]);
             Assert.Equal("Review", (string)appointment["subject"]);
             Assert.Equal(new DateTime(2024, 5, 6, 14, 0, 0, DateTimeKind.Utc), ((DateTime)appointment["start"]["dateTime"]).ToUniversalTime());
             Assert.Equal(new DateTime(2024, 5, 6, 15, 0, 0, DateTimeKind.Utc), ((DateTime)appointment["end"]["dateTime"]).ToUniversalTime());
@@ -142,14 +148,26 @@ namespace SuiteTests
             Assert.False(string.IsNullOrEmpty(list), err);
             Assert.Equal(list, new CTask().GetListFolderId(path, token, User, ref dest, ref err));
 
-            MapiMessage msg = MapiMessage.FromFile(MsgFiles.Task(Suite.NewFolder(), "Plan"));
-            Assert.True(new CTask().CreateTask(User, token, list, (MapiTask)msg.ToMapiMessageItem(), 5, ref err), err);
+            string file = MsgFiles.Task(Suite.NewFolder(), "Plan");
+            // To Do's checklist: one item checked, one not (it has no completion date).
+            MsgFiles.AddNamed(file, MsgFiles.PublicStrings, "IOpenTypedFacet.Com_Microsoft_Todo_Subtasks",
+                "{\"value\":[{\"Subject\":\"Book\",\"IsCompleted\":true,\"CompletedDateTime\":\"2024-06-02T08:00:00Z\"},{\"Subject\":\"Pay\",\"IsCompleted\":false}]}");
+            var mapiTask = (MapiTask)MapiMessage.FromFile(file).ToMapiMessageItem();
+            mapiTask.StartDate = new DateTime(2024, 6, 1, 9, 0, 0, DateTimeKind.Local);
+            Assert.True(new CTask().CreateTask(User, token, list, mapiTask, 5, ref err), err);
 
             JToken task = Suite.List("users/" + User + "/todo/lists/" + list + "/tasks").Single();
             Assert.Equal("Plan", (string)task["title"]);
             Assert.Equal("inProgress", (string)task["status"]);
             Assert.Equal("high", (string)task["importance"]);
             Assert.Equal(new DateTime(2024, 6, 10), ((DateTime)task["dueDateTime"]["dateTime"]).Date);
+            // A date held as local time goes as UTC, under a zone name Graph knows.
+            Assert.Equal("UTC", (string)task["startDateTime"]["timeZone"]);
+            Assert.Equal(new DateTime(2024, 6, 1, 9, 0, 0, DateTimeKind.Local).ToUniversalTime(), ((DateTime)task["startDateTime"]["dateTime"]).ToUniversalTime());
+            Assert.Equal(new[] { "Book", "Pay" }, task["checklistItems"].Select(i => (string)i["displayName"]));
+            JToken checkedDate = task["checklistItems"][0]["checkedDateTime"];
+            Assert.Equal(JTokenType.Date, checkedDate.Type);
+            Assert.Equal(new DateTime(2024, 6, 2, 8, 0, 0, DateTimeKind.Utc), ((DateTime)checkedDate).ToUniversalTime());
             JToken attachment = Suite.List("users/" + User + "/todo/lists/" + list + "/tasks/" + task["id"] + "/attachments").Single();
             Assert.Equal("notes.txt", (string)attachment["name"]);
         }
@@ -164,6 +182,8 @@ namespace SuiteTests
 
             Assert.False(new CTask().CreateTask("nobody@contoso.onmicrosoft.com", token, list, task, 5, ref err));
             Assert.Contains("Request_ResourceNotFound", err);
+            // The failed post was made three times.
+            Assert.Contains("Error Occur While Creating Task Retrying: 2:", System.IO.File.ReadAllText(CGraphLogger.GetInstance().GetMigrationLogFilePath()));
             Assert.False(new CTask().CreateTask(User, Suite.ExpiredToken, list, task, 5, ref err));
             Assert.Contains("InvalidAuthenticationToken", err);
             Assert.True(string.IsNullOrEmpty(new CEmail().GetMailFolderId(new List<string> { "Inbox", "Any" }, Suite.ExpiredToken, User, ref dest, ref err)));

@@ -44,6 +44,23 @@ namespace SuiteTests
             return dir;
         }
 
+        /// <summary>Runs the action with the process's local time zone set to zone (TZ), then restores it.</summary>
+        public static void InZone(string zone, Action action)
+        {
+            string before = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", before);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         /// <summary>Runs a program of the suite under Mono and returns its exit code.</summary>
         public static int Run(string program, params string[] args)
         {
