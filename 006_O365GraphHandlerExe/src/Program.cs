@@ -46,8 +46,8 @@ namespace O365GraphHandlerExe
             string strDestinationPath = args[5].Trim();
             string strErrorFilePath = args[6].Trim();
             string strErrorMessage = "";
-            // Leaves ExitCode at 0 when every checked argument is present, so the test below
-            // treats any positive value as a validation failure.
+            // Leaves ExitCode at 0 when every checked argument is present and the operation is
+            // valid, so the test below treats any positive value as a validation failure.
             Validateargs(strTenantId, strClientId, strClientSecret, strUserId, strOperationType, strDestinationPath, strErrorFilePath, ref ExitCode, ref strErrorMessage);
 
             if (ExitCode > 0)
@@ -88,9 +88,9 @@ namespace O365GraphHandlerExe
                     ExitCode = 0;
                     ReturnExitCode(strErrMsgUser, ref ExitCode);
                     CLogger.GetInstance().processInfoLog("process failed. Exit Code: " + ExitCode);
-                    // On retrieval failure the status file gets the exit code with an empty
-                    // message body.
-                    CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("" ));
+                    // On retrieval failure the status file gets the exit code with a failed
+                    // status and the retrieval message.
+                    CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("Status: Failed\r\nStatus_Message: " + strErrMsgUser));
                     Environment.Exit(ExitCode);
                     return;
                 }
@@ -134,7 +134,7 @@ namespace O365GraphHandlerExe
                     ExitCode = 0;
                     ReturnExitCode(strErrMsgEMailBox, ref ExitCode);
                     CLogger.GetInstance().processInfoLog("process failed. Exit Code: " + ExitCode);
-                    CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("" ));
+                    CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("Status: Failed\r\nStatus_Message: " + strErrMsgEMailBox));
                     Environment.Exit(ExitCode);
                     return;
                 }
@@ -147,9 +147,7 @@ namespace O365GraphHandlerExe
                         CLogger.GetInstance().processInfoLog("Error while Writing MailBox details in destination file" + "\n" + "retrieving mailbox failed");
                         ExitCode = 0;
                         ReturnExitCode(ErrMsg, ref ExitCode);
-                        // This message mentions User details rather than MailBox details, but the
-                        // exit code is still 5 because ErrMsg above is what selects it.
-                        CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("Error Message: Error while Writing User details in destination file"));
+                        CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("Status: Failed\r\nStatus_Message: " + ErrMsg));
                         CLogger.GetInstance().processInfoLog("process failed. Exit Code: " + ExitCode);
                         Environment.Exit(ExitCode);
                         return;
@@ -179,7 +177,7 @@ namespace O365GraphHandlerExe
                     ExitCode = 0;
                     ReturnExitCode(strErrMsgGroupMBox, ref ExitCode);
                     CLogger.GetInstance().processInfoLog("process failed. Exit Code: " + ExitCode);
-                    CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("" ));
+                    CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("Status: Failed\r\nStatus_Message: " + strErrMsgGroupMBox));
                     Environment.Exit(ExitCode);
                     return;
                 }
@@ -193,7 +191,7 @@ namespace O365GraphHandlerExe
                         CLogger.GetInstance().processInfoLog("Error while Writing group MailBox details in destination file" + "\n" + "retrieving mailbox failed");
                         ExitCode = 0;
                         ReturnExitCode(ErrMsg, ref ExitCode);
-                        CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("Error Message: Error while Writing group mailbox details in destination file"));
+                        CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("Status: Failed\r\nStatus_Message: " + ErrMsg));
                         CLogger.GetInstance().processInfoLog("process failed. Exit Code: " + ExitCode);
                         Environment.Exit(ExitCode);
                         return;
@@ -210,11 +208,12 @@ namespace O365GraphHandlerExe
             }
             else
             {
-                // Only MigrateMessage (3) reaches this branch, because unknown values were already
-                // mapped to EnumrateUsers. It exits with 6 and writes no status file.
+                // Only MigrateMessage (3) reaches this branch, because Validateargs rejected every
+                // other value. It exits with 6 and writes the failure to the status file.
                 string strErrMsg = "Invalid type of Operation";
                 ExitCode = 0;
                 ReturnExitCode(strErrMsg, ref ExitCode);
+                CLogger.GetInstance().UpdatestatusFile(strErrorFilePath, ExitCode.ToString(), ("Status: Failed\r\nStatus_Message: " + strErrMsg));
                 Environment.Exit(ExitCode);
             }
 
@@ -273,7 +272,8 @@ namespace O365GraphHandlerExe
         }
 
         /// <summary>
-        /// Checks the arguments in order and stops at the first empty one. The shared "Less
+        /// Checks the arguments in order and stops at the first empty one, or at an operation that
+        /// is not a number from 0 to 3 (exit code 6). For an empty argument the shared "Less
         /// arguments" text is set first so that ReturnExitCode yields 1. The message is then
         /// replaced with a readable prompt for the user. strUserId is not checked here.
         /// </summary>
@@ -302,13 +302,9 @@ namespace O365GraphHandlerExe
                     strErrorMessage = "Please give Client Secret";
                     return;
                 }
-                else if (string.IsNullOrEmpty(strOperationType))
+                else if (!int.TryParse(strOperationType, out int iRetValue) || iRetValue < (int)CEnumOperationType.EnumrateUsers || iRetValue > (int)CEnumOperationType.MigrateMessage)
                 {
-                    int iRetValue;
-                    if (!int.TryParse(strOperationType, out iRetValue) || iRetValue < (int)CEnumOperationType.EnumrateUsers || iRetValue > (int)CEnumOperationType.MigrateMessage)
-                    {
-                        ExitCode =  6;   
-                    }
+                    ExitCode = 6;
                     strErrorMessage = "Please give Correct OperationType";
                     return;
                 }
@@ -335,7 +331,7 @@ namespace O365GraphHandlerExe
 
         /// <summary>
         /// Maps the operation argument to the enum. An unrecognised value quietly returns
-        /// EnumrateUsers rather than failing, so a mistyped operation runs a user listing.
+        /// EnumrateUsers rather than failing; Validateargs rejects such values before this.
         /// </summary>
         public static CEnumOperationType GetOperationType(string strOperationType)
         {

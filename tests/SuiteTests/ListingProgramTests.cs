@@ -83,5 +83,18 @@ namespace SuiteTests
             Assert.Equal(1, exitCode);
             Assert.Equal("Please give status file Path", message);
         }
+
+        [Fact]
+        public void ValidateargsRejectsAnUnknownOperation()
+        {
+            foreach (string operation in new[] { "9", "users" })
+            {
+                int exitCode = 0;
+                string message = "";
+                Program.Validateargs("tenant", "client", "secret", "user", operation, "out.csv", "status.txt", ref exitCode, ref message);
+                Assert.Equal(6, exitCode);
+                Assert.Equal("Please give Correct OperationType", message);
+            }
+        }
     }
 }
