@@ -169,8 +169,8 @@ namespace AccessTokenHandler
         }
         public bool GetTokenUsingHttp(string strClientId, string strCientSecret, string strTenantId, ref string strErrMsg)
         {
-            // A new HttpClient is created per call and is not disposed here.
-            HttpClient client = new HttpClient();
+            // A new HttpClient is created per call and disposed when the method returns.
+            using HttpClient client = new HttpClient();
             try
             {
                 string apiUrl = "https://login.microsoftonline.com/" + strTenantId + "/oauth2/v2.0/token";
@@ -181,7 +181,7 @@ namespace AccessTokenHandler
                         new KeyValuePair<string, string>("client_secret", strCientSecret),
                         new KeyValuePair<string, string>("scope", "https://graph.microsoft.com/.default")
                     });
-                var response = client.PostAsync(apiUrl, content).Result;
+                using var response = client.PostAsync(apiUrl, content).Result;
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonObject = JsonSerializer.Deserialize<JsonElement>(response.Content.ReadAsStringAsync().Result);
