@@ -15,8 +15,8 @@ namespace O365GraphHelper
     {
         /// <summary>
         /// Folders are appended to the caller's list, so entries already in it are kept. Returns
-        /// false only when Graph answers with an error; an exception is logged and still returns
-        /// true.
+        /// false when no token is had, when Graph answers with an error, or on an exception, which
+        /// is logged.
         /// </summary>
         public bool GetMailFolders(CUserDetail cUserDetail, ref List<CMailFolderDetail> lMailFolders, string strClientId, string strClientSecret, string strTenantId, ref string strErrMsg, string strErrorFilePath)
         {
@@ -26,7 +26,7 @@ namespace O365GraphHelper
                 string odataNextLink = null;
                 // includeHiddenFolders=true makes Graph return hidden folders too, which is why
                 // IsHidden is read for each folder.
-                string url = "https://graph.microsoft.com/v1.0/users/" + cUserDetail.UserPrincipalName + "/mailFolders/?includeHiddenFolders=true";
+                string url = "https://graph.microsoft.com/v1.0/users/" + Uri.EscapeDataString(cUserDetail.UserPrincipalName) + "/mailFolders/?includeHiddenFolders=true";
                 do
                 {
                     RestRequest request = new RestRequest();
@@ -36,7 +36,7 @@ namespace O365GraphHelper
                     CGetAccessTokenForGraph cGetAccessTokenForGraph = new CGetAccessTokenForGraph();
                     CLogger.GetInstance().processInfoLog("going for creating connection");
                     // A token is fetched again on every page. If it comes back null no request is
-                    // sent and odataNextLink keeps its old value.
+                    // sent and false is returned, with strErrMsg set by the token call.
                     string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId, CEnumMethodType.UsingRestClient,  ref strErrMsg, strErrorFilePath);
                     if (acesstoken != null)
                     {
@@ -77,19 +77,24 @@ namespace O365GraphHelper
                         {
                             var responseInJson = JObject.Parse(response.Content);
                             string errorinfo = (string)responseInJson["error"]["code"];
-                            // Both branches give the same licence message; only the second adds a
-                            // newline and writes it to the process log.
+                            // Only a mailbox not enabled for REST gets the licence message; any
+                            // other error gives Graph's code and message, also written to the
+                            // process log.
                             if (errorinfo == "MailboxNotEnabledForRESTAPI")
                             {
                                 strErrMsg = "User " + cUserDetail.DisplayName + " with user Principle Name " + cUserDetail.UserPrincipalName + " does not have valid Microsoft365 License";
                             }
                             else
                             {
-                                strErrMsg = "User " + cUserDetail.DisplayName + " with user Principle Name " + cUserDetail.UserPrincipalName + " does not have valid Microsoft365 License" + "\n";
+                                strErrMsg = "Error_Code: " + errorinfo + "\r\n" + "Error_Message: " + (string)responseInJson["error"]["message"];
                                 CLogger.GetInstance().processInfoLog(strErrMsg);
                             }
                             return false;
                         }
+                    }
+                    else
+                    {
+                        return false;
                     }
                 } while (odataNextLink!=null);
             }
@@ -107,6 +112,7 @@ namespace O365GraphHelper
                 }
                 sMessageDetail += "StackTrace" + inmost.StackTrace;
                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
+                return false;
             }
             return true;
         }

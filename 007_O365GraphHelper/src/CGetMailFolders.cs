@@ -14,8 +14,8 @@ namespace O365GraphHelper
     public class CGetMailFolders
     {
         /// <summary>
-        /// Folders are added to the caller's list. Returns false only when Graph answers with an
-        /// error; an exception is logged and still returns true.
+        /// Folders are added to the caller's list. Returns false when no token is had, when Graph
+        /// answers with an error, or on an exception, which is logged.
         /// </summary>
         public bool GetMailFolders(CUserDetail cUserDetail, ref List<CMailFolderDetail> lMailFolders, string strClientId, string strClientSecret, string strTenantId, ref string strErrMsg, string strErrorFilePath)
         {
@@ -24,7 +24,7 @@ namespace O365GraphHelper
                 // Null ends the do-while loop, and a page without a next link sets it back to
                 // null.
                 string odataNextLink = null;
-                string url = "https://graph.microsoft.com/v1.0/users/" + cUserDetail.UserPrincipalName + "/mailFolders/?includeHiddenFolders=true";
+                string url = "https://graph.microsoft.com/v1.0/users/" + Uri.EscapeDataString(cUserDetail.UserPrincipalName) + "/mailFolders/?includeHiddenFolders=true";
                 do 
                 {
                     RestRequest request = new RestRequest();
@@ -34,7 +34,7 @@ namespace O365GraphHelper
                     CGetAccessTokenForGraph cGetAccessTokenForGraph = new CGetAccessTokenForGraph();
                     CLogger.GetInstance().processInfoLog("going for creating connection");
                     // A token is fetched on every page. If it is null, nothing is requested and
-                    // odataNextLink keeps its old value.
+                    // false is returned, with strErrMsg set by the token call.
                     string acesstoken = cGetAccessTokenForGraph.GetAccessToken(strClientId, strClientSecret, strTenantId,CEnumMethodType.UsingRestClient,  ref strErrMsg, strErrorFilePath);
                     if (acesstoken != null)
                     {
@@ -75,19 +75,24 @@ namespace O365GraphHelper
                         {
                             var responseInJson = JObject.Parse(response.Content);
                             string errorinfo = (string)responseInJson["error"]["code"];
-                            // Both branches report the same licence message; only the else branch
-                            // adds a newline and writes it to the process log.
+                            // Only a mailbox not enabled for REST gets the licence message; any
+                            // other error gives Graph's code and message, also written to the
+                            // process log.
                             if (errorinfo == "MailboxNotEnabledForRESTAPI")
                             {
                                 strErrMsg = "User " + cUserDetail.DisplayName + " with user Principle Name " + cUserDetail.UserPrincipalName + " does not have valid Microsoft365 License";
                             }
                             else
                             {
-                                strErrMsg = "User " + cUserDetail.DisplayName + " with user Principle Name " + cUserDetail.UserPrincipalName + " does not have valid Microsoft365 License" +"\n";
+                                strErrMsg = "Error_Code: " + errorinfo + "\r\n" + "Error_Message: " + (string)responseInJson["error"]["message"];
                                 CLogger.GetInstance().processInfoLog(strErrMsg);
                             }
                             return false;
                         }
+                    }
+                    else
+                    {
+                        return false;
                     }
                 } while (odataNextLink != null);
             }
@@ -105,6 +110,7 @@ namespace O365GraphHelper
                 }
                 sMessageDetail += "StackTrace" + inmost.StackTrace;
                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
+                return false;
             }
             return true;
         }

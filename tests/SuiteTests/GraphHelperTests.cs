@@ -49,6 +49,18 @@ namespace SuiteTests
         }
 
         [Fact]
+        public void MailFoldersWithAWrongSecretReturnFalse()
+        {
+            string status = Path.Combine(Suite.NewFolder(), "status.txt");
+            string err = "";
+            var folders = new List<CMailFolderDetail>();
+            Assert.False(new CGetMailFolders().GetMailFolders(User(Suite.Mailbox), ref folders, Suite.ClientId, "wrong-secret", Suite.TenantId, ref err, status));
+            Assert.False(new CCreateMailFolder().GetMailFolders(User(Suite.Mailbox), ref folders, Suite.ClientId, "wrong-secret", Suite.TenantId, ref err, status));
+            Assert.Equal("Error while getting access token", err);
+            Assert.Empty(folders);
+        }
+
+        [Fact]
         public void GetMailBoxKeepsUsersWithMailThatWereNotInvited()
         {
             string err = "";
