@@ -40,8 +40,8 @@ namespace O365GraphHelper
                     RestRequest restrequest = new RestRequest();
                     restrequest.Method = RestSharp.Method.GET;
                     CLogger.GetInstance().processInfoLog("going for retrieving MailBox");
-                    // If the token is null, odataNextLink stays at its previous value. On the
-                    // first page that value is empty, so the loop ends with no request sent.
+                    // If the token is null, odataNextLink is emptied and the loop ends with no
+                    // request sent, with strErrMsg set by the token call.
                     if (acesstoken != null)
                     {
                         restrequest.AddHeader("Authorization", "Bearer " + acesstoken);
@@ -96,6 +96,10 @@ namespace O365GraphHelper
                             CLogger.GetInstance().WriteErrorLog(strErrMsg);
                         }
                     }
+                    else
+                    {
+                        odataNextLink = String.Empty;
+                    }
                 } while (!string.IsNullOrEmpty(odataNextLink));
                 if (strErrMsg == "")
                 {
@@ -149,7 +153,7 @@ namespace O365GraphHelper
                             try
                             {
                                 // https://graph.microsoft.com/v1.0/users/{id | userPrincipalName}/mailboxSettings
-                                RestClient restclient = new RestClient("https://graph.microsoft.com/v1.0/users/" + userDetail.UserPrincipalName + "/mailboxSettings");
+                                RestClient restclient = new RestClient("https://graph.microsoft.com/v1.0/users/" + Uri.EscapeDataString(userDetail.UserPrincipalName) + "/mailboxSettings");
                                 RestRequest restrequest = new RestRequest();
                                 restrequest.Method = RestSharp.Method.GET;
                                 restrequest.AddHeader("Authorization", "Bearer " + acesstoken);
