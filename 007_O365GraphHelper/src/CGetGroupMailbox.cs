@@ -104,6 +104,7 @@ namespace O365GraphHelper
             }
             catch (Exception ex)
             {
+                strErrorMessage = ex.Message;
                 string sMessageDetail = ex.Message;
                 Exception inmost = ex;
                 while (ex.InnerException != null)
