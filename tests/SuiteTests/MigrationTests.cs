@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GraphHandler;
+using MsgToEWSDataStatus;
 using MsgToEWSGlobalData;
 using MsgToEWSMigrator;
 using Newtonsoft.Json.Linq;
@@ -110,6 +112,17 @@ namespace SuiteTests
             Assert.True(Migrate(root, "Completed", "TRUE", out statusFile));
             Assert.Single(Suite.List("users/" + User + "/mailFolders/" + MailFolderId("Inbox", projects) + "/messages"));
             Assert.False(File.Exists(Path.Combine(dir, subject + ".msg")));
+        }
+
+        [Fact]
+        public void FailedStatusAppendLeavesTheStatusFileFree()
+        {
+            string dir = Path.Combine(Suite.NewFolder(), "later");
+            CGlobalData.m_strStatusFileName = Path.Combine(dir, "status.txt");
+            new CStatusUpdater().UpdateStatus("1, 0, 0, 0, 0");   // its folder does not exist yet
+            Directory.CreateDirectory(dir);
+            Assert.True(Task.Run(() => new CStatusUpdater().UpdateStatus("1, 1, 1, 0, 0")).Wait(10000));
+            Assert.Equal(new[] { "1, 1, 1, 0, 0" }, File.ReadAllLines(CGlobalData.m_strStatusFileName));
         }
 
         [Fact]

@@ -29,21 +29,28 @@ namespace MsgToEWSDataStatus
                 strMutex = strMutex.Replace(@"\", "_");
 
                 // Create a new mutex and specify a name.
-                Mutex objWriteStatus = new Mutex(false, strMutex);
-                objWriteStatus.WaitOne();
-                // Append text to txt file. .
-                using (StreamWriter sw = File.AppendText(strStatusFileName))
+                using (Mutex objWriteStatus = new Mutex(false, strMutex))
                 {
-                    sw.WriteLine(strStatusMsg);
-                }
+                    objWriteStatus.WaitOne();
+                    try
+                    {
+                        // Append text to txt file. .
+                        using (StreamWriter sw = File.AppendText(strStatusFileName))
+                        {
+                            sw.WriteLine(strStatusMsg);
+                        }
 
-                // Append text to log file.
-                using (StreamWriter sw = File.AppendText(strLogFileName))
-                {
-                    sw.WriteLine(strStatusMsg);
+                        // Append text to log file.
+                        using (StreamWriter sw = File.AppendText(strLogFileName))
+                        {
+                            sw.WriteLine(strStatusMsg);
+                        }
+                    }
+                    finally
+                    {
+                        objWriteStatus.ReleaseMutex();
+                    }
                 }
-
-                objWriteStatus.ReleaseMutex();
             }
             catch (Exception e)
             {
