@@ -17,7 +17,7 @@ namespace SuiteTests
         const string User = Suite.Mailbox;
 
         /// <summary>What the EWS stand-in holds for the mailbox.</summary>
-        static JObject Stored()
+        internal static JObject Stored()
         {
             IRestResponse response = new RestClient("https://outlook.office365.com/EWS/stored/" + User).Execute(new RestRequest(Method.GET));
             Assert.True(response.IsSuccessful, response.Content);

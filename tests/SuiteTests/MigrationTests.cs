@@ -32,8 +32,8 @@ namespace SuiteTests
             return path;
         }
 
-        /// <summary>Sets the session as Program.InstanceHandlerNew does, then migrates.</summary>
-        static bool Migrate(string root, string readStatus, string duplicateItems, out string statusFile)
+        /// <summary>Sets the session as Program.InstanceHandlerNew does, then migrates (through Graph, or the EWS path).</summary>
+        static bool Migrate(string root, string readStatus, string duplicateItems, out string statusFile, bool ews = false)
         {
             File.WriteAllText(Path.Combine(root, "ReadStatus.txt"), "ReadStatus=" + readStatus);
             statusFile = Path.Combine(root, "status.txt");
@@ -41,7 +41,9 @@ namespace SuiteTests
             CGlobalData.m_strMigSessionFolderPath = root;
             CGlobalData.m_strDuplicateItems = duplicateItems;
             var credentials = new Credentials { TenantId = Suite.TenantId, ClientId = Suite.ClientId, ClientSecret = Suite.ClientSecret, strDuplicateItems = duplicateItems };
-            return new CMsgMigratorUsingGraph().StartMigration(credentials, root);
+            string err = "";
+            return ews ? new CMsgMigrationHandler().StartMigration(new CAccessParameters(Suite.TenantId, Suite.ClientId, Suite.ClientSecret), new CMsgMigratorEx(), root, User, ref err)
+                : new CMsgMigratorUsingGraph().StartMigration(credentials, root);
         }
 
         static string MailFolderId(params string[] path)
@@ -112,6 +114,25 @@ namespace SuiteTests
             Assert.True(Migrate(root, "Completed", "TRUE", out statusFile));
             Assert.Single(Suite.List("users/" + User + "/mailFolders/" + MailFolderId("Inbox", projects) + "/messages"));
             Assert.False(File.Exists(Path.Combine(dir, subject + ".msg")));
+        }
+
+        [Fact]
+        public void NameWithSeveralTagsGivesOneEwsFolderAndNestedGraphFolders()
+        {
+            string root = Suite.NewFolder();
+            string projects = Unique("Projects"), plans = Unique("Plans"), subject = Unique("Deep");
+            string dir = Folder(root, "Inbox", "Inbox<<LFPTag>>" + projects + "<<LFPTag>>" + plans, "IPF.Note", 1);
+            MsgFiles.Mail(dir, subject, 100);
+
+            // EWS makes one folder below Inbox, named with the rest of the path.
+            Assert.True(Migrate(root, "Completed", "false", out string statusFile, ews: true));
+            JToken item = EwsTests.Stored()["items"].Single(i => (string)i["subject"] == subject);
+            Assert.Equal("Inbox\\" + projects + "\\" + plans, (string)item["folderPath"]);
+
+            // Graph makes a folder for each level.
+            MsgFiles.Mail(dir, subject, 100);
+            Assert.True(Migrate(root, "Completed", "false", out statusFile));
+            Assert.Single(Suite.List("users/" + User + "/mailFolders/" + MailFolderId("Inbox", projects, plans) + "/messages"));
         }
 
         [Fact]

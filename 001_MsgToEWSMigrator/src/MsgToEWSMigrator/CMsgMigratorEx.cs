@@ -467,7 +467,8 @@ namespace MsgToEWSMigrator
             {
                 // The stored name is "parent<<LFPTag>>child". For example,
                 // "Inbox<<LFPTag>>Projects" gives the parent "Inbox" and the folder "Projects".
-                // The split happens at the first tag.
+                // The split happens at the first tag; later tags become backslashes, so
+                // "Inbox<<LFPTag>>A<<LFPTag>>B" gives the folder "A\B".
                 int userFoderSeperatorPostion = rstrFolderName.IndexOf("<<LFPTag>>");
                 if (userFoderSeperatorPostion >= 0)
                 {
@@ -475,7 +476,7 @@ namespace MsgToEWSMigrator
                     rstrFolderName = rstrFolderName.Remove(0, userFoderSeperatorPostion + "<<LFPTag>>".Length);
                 }
 
-                rstrFolderName.Replace("<<LFPTag>>", "\\");
+                rstrFolderName = rstrFolderName.Replace("<<LFPTag>>", "\\");
             }
 
             // A name with no parent part is treated as a system or root folder. GetFolderURI then

@@ -67,13 +67,13 @@ namespace MsgToEWSMigrator
             }
 
             // The stored name is split at its first tag into parent and folder; the rest of the
-            // tags still stand in the folder part.
+            // tags stand as backslashes in the folder part.
             List<string> folderNameList = new List<string>();
             if ("" != strParentFolderName)
             {
                 folderNameList.Add(strParentFolderName);
             }
-            folderNameList.AddRange(strFolderName.Split(new string[] { "<<LFPTag>>" }, StringSplitOptions.None));
+            folderNameList.AddRange(strFolderName.Split(new string[] { "\\" }, StringSplitOptions.None));
 
             string strErrMsg = "";
             string strDestinationFolderName = "";
