@@ -75,17 +75,24 @@ namespace MsgToEWSDataStatus
                 string strMutex = "mut_" + strStatusFile;
                 strMutex = strMutex.Replace(@"\", "_");
 
-                Mutex objWriteStatus = new Mutex(false, strMutex);
-                // The file is read under the shared mutex, so it is never read while the writer
-                // holding the same name updates it.
-                objWriteStatus.WaitOne();
-
-                if (File.Exists(strStatusFile))
+                using (Mutex objWriteStatus = new Mutex(false, strMutex))
                 {
-                    IEnumerable<string> strStatusInformations = File.ReadLines(strStatusFile);
-                    ParseReadStatus(strStatusInformations, ref m_readStatus);
+                    // The file is read under the shared mutex, so it is never read while the
+                    // writer holding the same name updates it.
+                    objWriteStatus.WaitOne();
+                    try
+                    {
+                        if (File.Exists(strStatusFile))
+                        {
+                            IEnumerable<string> strStatusInformations = File.ReadLines(strStatusFile);
+                            ParseReadStatus(strStatusInformations, ref m_readStatus);
+                        }
+                    }
+                    finally
+                    {
+                        objWriteStatus.ReleaseMutex();
+                    }
                 }
-                objWriteStatus.ReleaseMutex();
             }
             catch (Exception e)
             {

@@ -415,12 +415,22 @@ namespace MsgToEWSMigrator
             string strUniqueProcessID = "mut_" + strFolderInfoFilePath;
             strUniqueProcessID = strUniqueProcessID.Replace("\\", "_");
 
-            Mutex mutex = new Mutex(false, strUniqueProcessID);
-            mutex.WaitOne();
-            // The info file is expected to hold key=value lines. The keys used are foldername,
-            // foldertype, mailboxemail and rowindex, and all other keys are ignored.
-            IEnumerable<string> lines = File.ReadLines(strFolderInfoFilePath);
-            mutex.ReleaseMutex();
+            IEnumerable<string> lines;
+            using (Mutex mutex = new Mutex(false, strUniqueProcessID))
+            {
+                mutex.WaitOne();
+                try
+                {
+                    // The info file is expected to hold key=value lines. The keys used are
+                    // foldername, foldertype, mailboxemail and rowindex, and all other keys are
+                    // ignored.
+                    lines = File.ReadAllLines(strFolderInfoFilePath);
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
+            }
 
             foreach (string line in lines)
             {
