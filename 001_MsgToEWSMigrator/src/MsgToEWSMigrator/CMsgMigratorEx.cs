@@ -133,17 +133,17 @@ namespace MsgToEWSMigrator
                 try
                 {
                     client.AppendMessages(strFolderURI, arrayMailMessage);
-                    iSuccessCount += arrayMailMessage.Count;
+                    Interlocked.Add(ref iSuccessCount, arrayMailMessage.Count);
                 }
                 catch (Exception e)
                 {
                     CLogger.Write(e.ToString());
                     iFailedRetryCount += 1;
-                    iFailureIterationCount += 1;
+                    Interlocked.Increment(ref iFailureIterationCount);
 
                     if (100 == iFailedRetryCount)
                     {
-                        iFailureCount = iFailureCount + arrayMailMessage.Count;
+                        Interlocked.Add(ref iFailureCount, arrayMailMessage.Count);
                     }
                     Thread.Sleep(100);
                     continue;
