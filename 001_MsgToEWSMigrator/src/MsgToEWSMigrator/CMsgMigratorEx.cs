@@ -275,7 +275,7 @@ namespace MsgToEWSMigrator
 
             // Only .msg files at the top level of this folder are enumerated. Subfolders are
             // migrated separately by MigrateFolderWithHierachy.
-            IEnumerable<string> msgFiles = Directory.EnumerateFiles(strSrcFolderName, "*.msg", SearchOption.TopDirectoryOnly);
+            IEnumerable<string> msgFiles = Directory.EnumerateFiles(strSrcFolderName, "*.msg", SearchOption.TopDirectoryOnly).ToList();
 
             // The entry for this folder must already exist in CMsgFolderDictionary. The counters
             // are updated in place on the shared status object.
