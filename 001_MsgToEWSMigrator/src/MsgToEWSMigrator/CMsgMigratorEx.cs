@@ -133,17 +133,17 @@ namespace MsgToEWSMigrator
                 try
                 {
                     client.AppendMessages(strFolderURI, arrayMailMessage);
-                    iSuccessCount += arrayMailMessage.Count;
+                    Interlocked.Add(ref iSuccessCount, arrayMailMessage.Count);
                 }
                 catch (Exception e)
                 {
                     CLogger.Write(e.ToString());
                     iFailedRetryCount += 1;
-                    iFailureIterationCount += 1;
+                    Interlocked.Increment(ref iFailureIterationCount);
 
                     if (100 == iFailedRetryCount)
                     {
-                        iFailureCount = iFailureCount + arrayMailMessage.Count;
+                        Interlocked.Add(ref iFailureCount, arrayMailMessage.Count);
                     }
                     Thread.Sleep(100);
                     continue;
@@ -275,7 +275,7 @@ namespace MsgToEWSMigrator
 
             // Only .msg files at the top level of this folder are enumerated. Subfolders are
             // migrated separately by MigrateFolderWithHierachy.
-            IEnumerable<string> msgFiles = Directory.EnumerateFiles(strSrcFolderName, "*.msg", SearchOption.TopDirectoryOnly);
+            IEnumerable<string> msgFiles = Directory.EnumerateFiles(strSrcFolderName, "*.msg", SearchOption.TopDirectoryOnly).ToList();
 
             // The entry for this folder must already exist in CMsgFolderDictionary. The counters
             // are updated in place on the shared status object.
@@ -415,12 +415,22 @@ namespace MsgToEWSMigrator
             string strUniqueProcessID = "mut_" + strFolderInfoFilePath;
             strUniqueProcessID = strUniqueProcessID.Replace("\\", "_");
 
-            Mutex mutex = new Mutex(false, strUniqueProcessID);
-            mutex.WaitOne();
-            // The info file is expected to hold key=value lines. The keys used are foldername,
-            // foldertype, mailboxemail and rowindex, and all other keys are ignored.
-            IEnumerable<string> lines = File.ReadLines(strFolderInfoFilePath);
-            mutex.ReleaseMutex();
+            IEnumerable<string> lines;
+            using (Mutex mutex = new Mutex(false, strUniqueProcessID))
+            {
+                mutex.WaitOne();
+                try
+                {
+                    // The info file is expected to hold key=value lines. The keys used are
+                    // foldername, foldertype, mailboxemail and rowindex, and all other keys are
+                    // ignored.
+                    lines = File.ReadAllLines(strFolderInfoFilePath);
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
+            }
 
             foreach (string line in lines)
             {
@@ -467,7 +477,8 @@ namespace MsgToEWSMigrator
             {
                 // The stored name is "parent<<LFPTag>>child". For example,
                 // "Inbox<<LFPTag>>Projects" gives the parent "Inbox" and the folder "Projects".
-                // The split happens at the first tag.
+                // The split happens at the first tag; later tags become backslashes, so
+                // "Inbox<<LFPTag>>A<<LFPTag>>B" gives the folder "A\B".
                 int userFoderSeperatorPostion = rstrFolderName.IndexOf("<<LFPTag>>");
                 if (userFoderSeperatorPostion >= 0)
                 {
@@ -475,7 +486,7 @@ namespace MsgToEWSMigrator
                     rstrFolderName = rstrFolderName.Remove(0, userFoderSeperatorPostion + "<<LFPTag>>".Length);
                 }
 
-                rstrFolderName.Replace("<<LFPTag>>", "\\");
+                rstrFolderName = rstrFolderName.Replace("<<LFPTag>>", "\\");
             }
 
             // A name with no parent part is treated as a system or root folder. GetFolderURI then
