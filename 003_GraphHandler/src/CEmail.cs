@@ -44,17 +44,16 @@ namespace GraphHandler
                             if (!string.IsNullOrEmpty(strFolder))
                             {
                                 folderProperty = GetDefaultFolderDetail(strFolder, AcessToken, UserEmail,ref strErrorMessage);
-                                if (folderProperty != null)
+                                if (folderProperty != null && folderProperty.id != null)
                                 {
                                     result = folderProperty.id;
                                     strDestinationFolderName = folderProperty.displayName;
                                 }
                                 else
                                 {
-                                    // GetDefaultFolderDetail returns a new empty object on
-                                    // failure, not null, so this break is reached only if
-                                    // deserialisation yields null. Otherwise the id may be null
-                                    // and the walk continues.
+                                    // GetDefaultFolderDetail returns a new empty object with a
+                                    // null id on failure, so the walk stops here rather than
+                                    // going on at the mailbox root.
                                     break;
                                 }
                             }
@@ -119,6 +118,12 @@ namespace GraphHandler
                                 }
                                 else
                                 {
+                                    // As at the first level, a lookup error stops the walk rather
+                                    // than creating a child folder that might already exist.
+                                    if (!string.IsNullOrEmpty(strErrorMessage))
+                                    {
+                                        break;
+                                    }
                                     CreateMailFolder(UserEmail, AcessToken, folder, result, ref strMailfolderId, ref strErrorMessage);
                                     bIsFolderCreated = true;
                                 }
@@ -271,6 +276,7 @@ namespace GraphHandler
             catch (Exception ex)
             {
                 string strMessage = ex.Message;
+                strErrorMessage = "Error Occur While Getting Email Folders " + "\r\n" + strMessage;
                 logger.WriteMigrationLog(string.Format("Error Occur While Getting Email Folders: {0}: {1}", strMessage, DateTime.Now));
             }
             return MialFolders;
@@ -687,8 +693,8 @@ namespace GraphHandler
                 GetInternetMessageHeaders(emailMessage, emailRequestBody);//set
 
                
-                // The 0x0E07 property is always sent with the fixed value "4". Sent time 0x0E06 is
-                // added only when a sent date was found.
+                // The 0x0E07 property is always sent with the fixed value "4". Delivery time 0x0E06
+                // is added only when a received date was found.
                 setSingleExtendedProperty(emailMessage, emailRequestBody);
 
                 //This method sets all todRecipients, bccRecipients, ccRecipients to EmailRequestBody
@@ -758,9 +764,9 @@ namespace GraphHandler
                     }
                 }
 
-                if (emailMessage.Properties.ContainsKey(235274304))
+                if (emailMessage.Properties.ContainsKey(3735616))
                 {
-                    var sentDateTime = (DateTime)emailMessage.Properties[235274304].GetValue();
+                    var sentDateTime = (DateTime)emailMessage.Properties[3735616].GetValue();
                     string dislMsTime = sentDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
                     if (!string.IsNullOrEmpty(dislMsTime))
                     {
@@ -768,9 +774,9 @@ namespace GraphHandler
                     }
                 }
 
-                if (emailMessage.Properties.ContainsKey(3735616))
+                if (emailMessage.Properties.ContainsKey(235274304))
                 {
-                    var receivedDateTime = (DateTime)emailMessage.Properties[3735616].GetValue();
+                    var receivedDateTime = (DateTime)emailMessage.Properties[235274304].GetValue();
                     string dislMsTime = receivedDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
                     if (!string.IsNullOrEmpty(dislMsTime))
                     {
@@ -1250,20 +1256,20 @@ namespace GraphHandler
         }
 
         /// <summary>
-        /// Builds the extended properties that are always sent: the sent time 0x0E06, when known,
-        /// and 0x0E07 set to "4".
+        /// Builds the extended properties that are always sent: the delivery time 0x0E06, when
+        /// known, and 0x0E07 set to "4".
         /// </summary>
         private void setSingleExtendedProperty(MapiMessage mapiMessage, CEmailProperty emailRequestBody)
         {
             try
             {
                 List<SingleExtendedProperty> singleValueExtendedProperty = new List<SingleExtendedProperty>();
-                SingleExtendedProperty messageSentTime = new SingleExtendedProperty();
-                if (emailRequestBody.sentDateTime != null)
+                SingleExtendedProperty messageDeliveryTime = new SingleExtendedProperty();
+                if (emailRequestBody.receivedDateTime != null)
                 {
-                    messageSentTime.id = "SystemTime 0x0E06";
-                    messageSentTime.value = emailRequestBody.sentDateTime;
-                    singleValueExtendedProperty.Add(messageSentTime);
+                    messageDeliveryTime.id = "SystemTime 0x0E06";
+                    messageDeliveryTime.value = emailRequestBody.receivedDateTime;
+                    singleValueExtendedProperty.Add(messageDeliveryTime);
                 }
 
                 SingleExtendedProperty messageFlag = new SingleExtendedProperty();

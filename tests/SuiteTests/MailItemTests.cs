@@ -54,11 +54,25 @@ namespace SuiteTests
             Assert.Equal("DiegoS@contoso.onmicrosoft.com", (string)mail["ccRecipients"].Single()["emailAddress"]["address"]);
             Assert.Equal(new[] { "Red", "Blue" }, mail["categories"].Select(c => (string)c));
             Assert.Equal("<" + subject + "@fabrikam.com>", (string)mail["internetMessageId"]);
-            // The item's submit and delivery times both arrive (CEmail puts the delivery time in sentDateTime).
-            Assert.Equal(new[] { new DateTime(2024, 3, 1, 9, 30, 0), new DateTime(2024, 3, 1, 9, 35, 0) }, new[] { (DateTime)mail["sentDateTime"], (DateTime)mail["receivedDateTime"] }.OrderBy(d => d));
+            // Sent is the client submit time, received the delivery time, which also goes as 0x0E06.
+            Assert.Equal(new DateTime(2024, 3, 1, 9, 30, 0), (DateTime)mail["sentDateTime"]);
+            Assert.Equal(new DateTime(2024, 3, 1, 9, 35, 0), (DateTime)mail["receivedDateTime"]);
+            Assert.Equal(new DateTime(2024, 3, 1, 9, 35, 0), (DateTime)mail["singleValueExtendedProperties"].Single(p => (string)p["id"] == "SystemTime 0x0E06")["value"]);
             JToken attachment = mail["attachments"].Single();
             Assert.Equal(Convert.ToBase64String(MsgFiles.Bytes(2000)), (string)attachment["contentBytes"]);
             Assert.Equal("data.bin", ((string)attachment["name"]).ToLower());
+        }
+
+        [Fact]
+        public void DefaultFolderThatCannotBeReadGetsNoFoldersMadeAtTheTop()
+        {
+            string token = Suite.Token();
+            string old = Unique("Old");
+            string dest = "", err = "";
+            // Graph knows no well-known folder "deleted items", so its lookup fails.
+            new CEmail().GetMailFolderId(new List<string> { "Deleted Items", old }, token, User, ref dest, ref err);
+
+            Assert.DoesNotContain(Suite.List("users/" + User + "/mailFolders"), f => (string)f["displayName"] == old);
         }
 
         [Fact]
