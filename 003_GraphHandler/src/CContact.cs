@@ -55,7 +55,7 @@ namespace GraphHandler
                                 // GetContactFolder lists children whenever the id passed in is
                                 // non-empty.
                                 CMailFolderPropery contactFolderPropery = this.GetDefaultFolderDetail(AccessToken, UserEmail, ref strErrorMessage);
-                                if (contactFolderPropery != null)
+                                if (contactFolderPropery != null && contactFolderPropery.id != null)
                                 {
                                     contactId = contactFolderPropery.id;
                                     strDestinationFolderName = contactFolderPropery.displayName;
@@ -411,16 +411,23 @@ namespace GraphHandler
                         {
                             IscontactUploaded = false;
                             blRetryCreateContact = true;
-                            // The error fields are read from the response body, so a failure
-                            // without a JSON error object throws here and goes to the outer catch,
-                            // which ends the retries early.
-                            JObject responseJson = JObject.Parse(response.Content);
-                            string strStatusCode = response.StatusCode.ToString();
-                            string strStatusDescription = response.StatusDescription.ToString();
-                            string strErrorCode = responseJson["error"]["code"].ToString();
-                            string strErrMsg = responseJson["error"]["message"].ToString();
-                            Error = "Error Occur While Creating Contact \r\n ErrorCode: " + strErrorCode + "\r\nErrorMessage: " +
-                                strErrMsg + "\r\nStatusCode: " + strStatusCode + "\r\nStatusDescription: " + strStatusDescription;
+                            // The error fields are read from the response body. A failure without
+                            // a JSON error object, such as a timeout, is reported by its status
+                            // and transport error instead, and the retries go on.
+                            try
+                            {
+                                JObject responseJson = JObject.Parse(response.Content);
+                                string strStatusCode = response.StatusCode.ToString();
+                                string strStatusDescription = response.StatusDescription.ToString();
+                                string strErrorCode = responseJson["error"]["code"].ToString();
+                                string strErrMsg = responseJson["error"]["message"].ToString();
+                                Error = "Error Occur While Creating Contact \r\n ErrorCode: " + strErrorCode + "\r\nErrorMessage: " +
+                                    strErrMsg + "\r\nStatusCode: " + strStatusCode + "\r\nStatusDescription: " + strStatusDescription;
+                            }
+                            catch (Exception)
+                            {
+                                Error = "Error Occur While Creating Contact \r\n ErrorMessage: " + response.ErrorMessage + "\r\nStatusCode: " + response.StatusCode.ToString();
+                            }
                             // The limit is checked before the counter increments, so a contact
                             // that keeps failing is posted six times (counter 0 to 5) before the
                             // loop stops.
@@ -589,24 +596,22 @@ namespace GraphHandler
                 cContactProperty.emailAddresses = new List<EmailAdddress>();
                 if (mapiContactobj.ElectronicAddresses != null)
                 {
-                    // Each EmailN entry is read without a null check; if one of them is null the
-                    // exception skips the remaining slots and the addresses found so far are
-                    // dropped.
-                    if (mapiContactobj.ElectronicAddresses.Email1.EmailAddress != null)
+                    // A missing EmailN entry is skipped like one without an address.
+                    if (mapiContactobj.ElectronicAddresses.Email1?.EmailAddress != null)
                     {
                         EmailAdddress emailadd = new EmailAdddress();
                         emailadd.address = mapiContactobj.ElectronicAddresses.Email1.EmailAddress?.ToString();
                         emailadd.name = mapiContactobj.ElectronicAddresses.Email1.DisplayName?.ToString();
                         emailList.Add(emailadd);
                     }
-                    if (mapiContactobj.ElectronicAddresses.Email2.EmailAddress != null)
+                    if (mapiContactobj.ElectronicAddresses.Email2?.EmailAddress != null)
                     {
                         EmailAdddress emailadd = new EmailAdddress();
                         emailadd.address = mapiContactobj.ElectronicAddresses.Email2.EmailAddress?.ToString();
                         emailadd.name = mapiContactobj.ElectronicAddresses.Email2.DisplayName?.ToString();
                         emailList.Add(emailadd);
                     }
-                    if (mapiContactobj.ElectronicAddresses.Email3.EmailAddress != null)
+                    if (mapiContactobj.ElectronicAddresses.Email3?.EmailAddress != null)
                     {
                         EmailAdddress emailadd = new EmailAdddress();
                         emailadd.address = mapiContactobj.ElectronicAddresses.Email3.EmailAddress?.ToString();
@@ -1263,8 +1268,8 @@ namespace GraphHandler
             }
         }
         /// <summary>
-        /// The source birthday is a value and never null, so an unset one is recognised by its
-        /// formatted text. Only other dates reach the body.
+        /// The source birthday is a value and never null, so an unset one is recognised as
+        /// DateTime.MinValue. Only other dates reach the body.
         /// </summary>
         private void setEvents(Aspose.Email.Mapi.MapiContact mapiContactobj, CContactProperty cContactProperty)
         {
@@ -1273,10 +1278,10 @@ namespace GraphHandler
                 if (mapiContactobj.Events != null)
                 {
                     string birthday;
-                    // The literal "Z" in the format is not a time-zone conversion; it is written
-                    // after the local time as-is.
-                    birthday = mapiContactobj.Events.Birthday.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    if (birthday != "0001-01-01T00:00:00Z")
+                    // The literal "Z" in the format is not a time-zone conversion, so the date is
+                    // made UTC first.
+                    birthday = mapiContactobj.Events.Birthday.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    if (mapiContactobj.Events.Birthday != DateTime.MinValue)
                     {
                         cContactProperty.birthday = birthday;
                     }
@@ -1403,7 +1408,7 @@ namespace GraphHandler
                 if (!string.IsNullOrEmpty(mapiContactobj.PersonalInfo.FreeBusyLocation))
                 {
                     SingleExtendedProperty phone = new SingleExtendedProperty();
-                    phone.id = "string 0x001F";
+                    phone.id = "string {00062004-0000-0000-c000-000000000046} Id 0x80D8";
                     phone.value = mapiContactobj.PersonalInfo.FreeBusyLocation;
                     singleValueExtendedProperties.Add(phone);
                 }

@@ -120,6 +120,30 @@ namespace SuiteTests
         }
 
         [Fact]
+        public void ContactBirthdayAndFreeBusyLocationKeepTheirValues()
+        {
+            string token = Suite.Token();
+            string err = "", name = Unique("Roe");
+            var contact = (MapiContact)MapiMessage.FromFile(MsgFiles.Contact(Suite.NewFolder(), name)).ToMapiMessageItem();
+            // In a zone ahead of UTC, where the birthday (UTC midnight) is another hour local time.
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.True(new CContact().CreateContact(User, token, "contacts", contact, 5, ref err), err);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
+
+            JToken posted = Suite.List("users/" + User + "/contacts").Single(c => (string)c["surname"] == name);
+            Assert.Equal(new DateTime(1980, 3, 14, 0, 0, 0, DateTimeKind.Utc), ((DateTime)posted["birthday"]).ToUniversalTime());
+            Assert.Equal("https://fb.fabrikam.com/" + name, (string)posted["singleValueExtendedProperties"].Single(p => ((string)p["id"]).ToLower() == "string {00062004-0000-0000-c000-000000000046} id 0x80d8")["value"]);
+        }
+
+        [Fact]
         public void CalendarAndAppointment()
         {
             string token = Suite.Token();

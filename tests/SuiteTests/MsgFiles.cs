@@ -15,6 +15,7 @@ namespace SuiteTests
     static class MsgFiles
     {
         public static readonly Guid PublicStrings = new Guid("00020329-0000-0000-C000-000000000046");
+        public static readonly Guid Address = new Guid("00062004-0000-0000-C000-000000000046");
 
         public static string Mail(string dir, string subject, int attachmentSize)
         {
@@ -44,12 +45,14 @@ namespace SuiteTests
                 Email1 = new Address("jane." + name + "@fabrikam.com", "Jane " + name),
                 MobileTelephoneNumber = "+1 555 0100",
                 CompanyMain = new ContactCompanyMain { Name = "Fabrikam" },
-                Home = new ContactHome { Street = "1 Main St", City = "Redmond", PostalCode = "98052", Country = "USA" }
+                Home = new ContactHome { Street = "1 Main St", City = "Redmond", PostalCode = "98052", Country = "USA" },
+                BirthDay = new DateTime(1980, 3, 14, 0, 0, 0, DateTimeKind.Utc)
             })
             {
                 contact.Save(path);
             }
             AddTagged(path, 0x3001001F, "Jane " + name);
+            AddNamed(path, Address, 0x80D8, "https://fb.fabrikam.com/" + name);   // PidLidFreeBusyLocation
             return path;
         }
 
@@ -96,8 +99,8 @@ namespace SuiteTests
             return bytes;
         }
 
-        /// <summary>A string-named property (string or string[]) under the file's named-property map.</summary>
-        public static void AddNamed(string path, Guid set, string name, object value)
+        /// <summary>A named property (string or string[]), named by a string or a numeric id, under the file's named-property map.</summary>
+        public static void AddNamed(string path, Guid set, object name, object value)
         {
             using (var root = RootStorage.Open(path, FileMode.Open, FileAccess.ReadWrite))
             {
@@ -114,9 +117,12 @@ namespace SuiteTests
                     guids = guids.Concat(set.ToByteArray()).ToArray();
                 }
                 int index = entries.Length / 8;
-                byte[] nameBytes = Encoding.Unicode.GetBytes(name);
-                var entry = BitConverter.GetBytes(strings.Length).Concat(BitConverter.GetBytes((index << 16) | (guidIndex << 1) | 1));
-                strings = strings.Concat(BitConverter.GetBytes(nameBytes.Length)).Concat(nameBytes).Concat(new byte[(4 - nameBytes.Length % 4) % 4]).ToArray();
+                var entry = BitConverter.GetBytes(name is int lid ? lid : strings.Length).Concat(BitConverter.GetBytes((index << 16) | (guidIndex << 1) | (name is int ? 0 : 1)));
+                if (name is string text)
+                {
+                    byte[] nameBytes = Encoding.Unicode.GetBytes(text);
+                    strings = strings.Concat(BitConverter.GetBytes(nameBytes.Length)).Concat(nameBytes).Concat(new byte[(4 - nameBytes.Length % 4) % 4]).ToArray();
+                }
                 Write(nameid, "__substg1.0_00020102", guids);
                 Write(nameid, "__substg1.0_00030102", entries.Concat(entry).ToArray());
                 Write(nameid, "__substg1.0_00040102", strings);
