@@ -15,7 +15,7 @@ namespace GraphHandler
     {
         /// <summary>
         /// Returns whatever was collected before a failure, so a partial list can come back. An
-        /// HTTP failure sets strErrorMessage; an exception does not.
+        /// HTTP failure or an exception sets strErrorMessage.
         /// </summary>
         public List<CGroupProperty> GetGroupMailbox(string AccessToken, ref string strErrorMessage)
         {
@@ -85,8 +85,8 @@ namespace GraphHandler
             }
             catch (Exception ex)
             {
-                // Builds a message from the whole inner exception chain plus the stack trace, but
-                // it is neither logged nor returned.
+                // Builds a message from the whole inner exception chain plus the stack trace and
+                // returns it through strErrorMessage.
                 string errormessage = ex.Message;
                 Exception objEx = ex;
                 while (ex.InnerException != null)
@@ -95,6 +95,7 @@ namespace GraphHandler
                     ex = ex.InnerException;
                 }
                 errormessage = errormessage + "StackTrace" + objEx.StackTrace;
+                strErrorMessage = errormessage;
             }
             return GroupList;
         }

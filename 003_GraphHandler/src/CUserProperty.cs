@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace GraphHandler
 {
@@ -8,6 +9,7 @@ namespace GraphHandler
     /// </summary>
     public class CUserProperty
     {
+        [JsonProperty("businessPhones")]
         public List<string> lBussinessPhones { get; set; }
         public string DisplayName { get; set; }
         public string GivenName { get; set; }

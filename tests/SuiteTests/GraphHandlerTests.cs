@@ -39,6 +39,7 @@ namespace SuiteTests
             bool isMailbox = false;
             CUserProperty detail = users.GetUserDetail(Suite.Mailbox, token, ref isMailbox, ref err);
             Assert.Equal("Adele Vance", detail.DisplayName);
+            Assert.Equal(new[] { "+1 425 555 0106" }, detail.lBussinessPhones);
             Assert.True(isMailbox);
             isMailbox = false;
             users.GetUserDetail(Suite.NoMailbox, token, ref isMailbox, ref err);
