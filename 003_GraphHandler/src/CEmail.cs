@@ -12,7 +12,7 @@ namespace GraphHandler
 {
     public class CEmail
     {
-        private List<string> m_DefaultFolderList = new List<string>() { "archive" , "clutter", "conflicts", "deleted items", "drafts", "inbox", "junkemail", "localfailures", "msgfolderroot", "outbox", "scheduled", "search folders", "sentitems", "serverfailures", "syncissues", "conversationhistory", "recoverableitemsdeletions"};
+        private List<string> m_DefaultFolderList = new List<string>() { "archive" , "clutter", "conflicts", "deleteditems", "drafts", "inbox", "junkemail", "localfailures", "msgfolderroot", "outbox", "scheduled", "searchfolders", "sentitems", "serverfailures", "syncissues", "conversationhistory", "recoverableitemsdeletions"};
       
         /// <summary>
         /// Walks folderNameList as a path from the top level down and returns the id of the last

@@ -64,14 +64,16 @@ namespace SuiteTests
         }
 
         [Fact]
-        public void DefaultFolderThatCannotBeReadGetsNoFoldersMadeAtTheTop()
+        public void DeletedItemsPathIsFoundByItsDisplayName()
         {
             string token = Suite.Token();
             string old = Unique("Old");
             string dest = "", err = "";
-            // Graph knows no well-known folder "deleted items", so its lookup fails.
-            new CEmail().GetMailFolderId(new List<string> { "Deleted Items", old }, token, User, ref dest, ref err);
+            string folder = new CEmail().GetMailFolderId(new List<string> { "Deleted Items", old }, token, User, ref dest, ref err);
 
+            Assert.False(string.IsNullOrEmpty(folder), err);
+            string deleted = (string)Suite.List("users/" + User + "/mailFolders").Single(f => (string)f["displayName"] == "Deleted Items")["id"];
+            Assert.Single(Suite.List("users/" + User + "/mailFolders/" + deleted + "/childFolders"), f => (string)f["id"] == folder);
             Assert.DoesNotContain(Suite.List("users/" + User + "/mailFolders"), f => (string)f["displayName"] == old);
         }
 
@@ -126,17 +128,7 @@ namespace SuiteTests
             string err = "", name = Unique("Roe");
             var contact = (MapiContact)MapiMessage.FromFile(MsgFiles.Contact(Suite.NewFolder(), name)).ToMapiMessageItem();
             // In a zone ahead of UTC, where the birthday (UTC midnight) is another hour local time.
-            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
-            TimeZoneInfo.ClearCachedData();
-            try
-            {
-                Assert.True(new CContact().CreateContact(User, token, "contacts", contact, 5, ref err), err);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TZ", null);
-                TimeZoneInfo.ClearCachedData();
-            }
+            Suite.InZone("Asia/Tokyo", () => Assert.True(new CContact().CreateContact(User, token, "contacts", contact, 5, ref err), err));
 
             JToken posted = Suite.List("users/" + User + "/contacts").Single(c => (string)c["surname"] == name);
             Assert.Equal(new DateTime(1980, 3, 14, 0, 0, 0, DateTimeKind.Utc), ((DateTime)posted["birthday"]).ToUniversalTime());
