@@ -19,7 +19,7 @@ namespace SuiteTests
     public class MigrationTests
     {
         const string User = Suite.Mailbox;
-        static readonly string Exe = Path.Combine(Suite.Root, "001_MsgToEWSMigrator", "bin", "Debug", "net48", "MsgToEWSConsoleExe.exe");
+        static readonly string Exe = Path.Combine(Suite.Root, "MsgToEWSMigrator", "bin", "Debug", "net48", "MsgToEWSConsoleExe.exe");
 
         static string Unique(string name) => name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
