@@ -36,13 +36,13 @@ namespace MsgToEWSConsoleExe
             IntPtr lpntHndWnd = CNativeMethods.FindWindow(null, "Kernel Exchange Suite - Evaluation Version");
             System.Windows.MessageBox.Show("Window found, sending message.");
             int iMessage = 1;
-            long lngParam = CMessagePasser.SendString(lpntHndWnd, iMessage, "Test Msg");
+            CMessagePasser.SendString(lpntHndWnd, iMessage, "Test Msg");
             System.Windows.MessageBox.Show("Message send.");
 
             lpntHndWnd = CNativeMethods.FindWindow(null, "MFC Test App");
             System.Windows.MessageBox.Show("Window <MFC Test App> found, sending message.");
             iMessage = 1;
-            lngParam = CMessagePasser.SendString(lpntHndWnd, iMessage, "Test Msg");
+            CMessagePasser.SendString(lpntHndWnd, iMessage, "Test Msg");
             System.Windows.MessageBox.Show("Message send to <MFC Test App>.");
         }
 

@@ -97,7 +97,6 @@ namespace MsgToEWSDataStatus
             catch (Exception e)
             {
                 bResult = false;
-                string strEx = e.ToString();
                 CLogger.Write("Exception occured while reading the read status. Exception: " + e.ToString());
             }
 
@@ -164,7 +163,6 @@ namespace MsgToEWSDataStatus
             catch (Exception e)
             {
                 bResult = false;
-                string strEx = e.ToString();
                 CLogger.Write("Exception occured while, validating read status. Exception: " + e.ToString());
             }
 

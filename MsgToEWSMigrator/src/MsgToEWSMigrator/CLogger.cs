@@ -31,9 +31,8 @@ namespace MsgToEWSMigrator
                 }
                 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string strEx = e.Message;
             }
         }
 
@@ -59,9 +58,8 @@ namespace MsgToEWSMigrator
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string strEx = e.Message;
             }
         }
     }

@@ -77,7 +77,6 @@ namespace MsgToEWSMigrator
             catch (Exception e)
             {
                 bResult = false;
-                string strEx = e.ToString();
                 CLogger.Write("Exception occured while, validating read status. Exception: " + e.ToString());
             }
 

@@ -194,7 +194,6 @@ namespace MsgToEWSMigrator
                 catch (Exception e)
                 {
                     iFailureCount = iFailureCount + 1;
-                    String s = "Error while preparing mail mesg chunk: " + e.ToString() + "\n";
                     CLogger.Write(e.ToString());
                 }
             }
@@ -410,13 +409,13 @@ namespace MsgToEWSMigrator
 
             // Windows does not allow a backslash in a named mutex name, except in a namespace
             // prefix, so backslashes are replaced. For example, "C:\m\FolderInfo.dat" becomes
-            // "mut__C:_m_FolderInfo.dat". The name is system-wide, so other processes that read
+            // "mut_C:_m_FolderInfo.dat". The name is system-wide, so other processes that read
             // the same info file share this lock.
-            string strUniqueProcessID = "mut_" + strFolderInfoFilePath;
-            strUniqueProcessID = strUniqueProcessID.Replace("\\", "_");
+            string strMutex = "mut_" + strFolderInfoFilePath;
+            strMutex = strMutex.Replace("\\", "_");
 
             IEnumerable<string> lines;
-            using (Mutex mutex = new Mutex(false, strUniqueProcessID))
+            using (Mutex mutex = new Mutex(false, strMutex))
             {
                 mutex.WaitOne();
                 try
@@ -610,7 +609,6 @@ namespace MsgToEWSMigrator
             }
             catch (Exception e)
             {
-                e.ToString();
                 CLogger.Write(e.ToString());
             }
 
@@ -664,7 +662,6 @@ namespace MsgToEWSMigrator
             }
             catch (Exception e)
             {
-                e.ToString();
                 CLogger.Write(e.ToString());
                 CLogger.Write("Error in creating folder: ParentFolder:[" + strParentFolderName + "], FolderName:[" + strFolderName + "], FolderrType:[" + strFolderType + "]");
             }
