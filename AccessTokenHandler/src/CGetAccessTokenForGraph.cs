@@ -57,17 +57,17 @@ namespace AccessTokenHandler
             catch (Exception ex)
             {
                 strErrMsg = ex.Message;
-                string strerrmsg = ex.Message;
-                var temp = ex;
+                string strErrorDetail = ex.Message;
+                var outerException = ex;
                 // Inner exception messages are appended without separators; the stack trace logged
                 // is that of the outermost exception only.
                 while (ex.InnerException != null)
                 {
-                    strerrmsg = strerrmsg + ex.InnerException.Message;
+                    strErrorDetail = strErrorDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                strerrmsg = strerrmsg + "StackTrace" + temp.StackTrace;
-                logHandler.CLogger.GetInstance().WriteErrorLog(strerrmsg);
+                strErrorDetail = strErrorDetail + "StackTrace" + outerException.StackTrace;
+                logHandler.CLogger.GetInstance().WriteErrorLog(strErrorDetail);
             }
             // Reached when the chosen method fails or the enum value matches no case; callers get
             // null and the reason in strErrMsg.
@@ -122,15 +122,15 @@ namespace AccessTokenHandler
             catch (Exception ex)
             {
                 strErrMsg = ex.Message;
-                string strErrmsg = ex.Message;
-                var temp = ex;
+                string strErrorDetail = ex.Message;
+                var outerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strErrmsg = strErrmsg + ex.InnerException.Message;
+                    strErrorDetail = strErrorDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                strErrmsg = strErrmsg + "StackTrace" + temp.StackTrace;
-                logHandler.CLogger.GetInstance().WriteErrorLog(strErrmsg);
+                strErrorDetail = strErrorDetail + "StackTrace" + outerException.StackTrace;
+                logHandler.CLogger.GetInstance().WriteErrorLog(strErrorDetail);
                 return false;
             }
             return true;
@@ -154,16 +154,16 @@ namespace AccessTokenHandler
             }
             catch (Exception ex)
             {
-                var strErrmsg = ex.Message;
-                var temp = ex;
+                var strErrorDetail = ex.Message;
+                var outerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strErrmsg = strErrmsg + ex.InnerException.Message;
+                    strErrorDetail = strErrorDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                strErrMsg = strErrmsg;
-                strErrmsg = strErrmsg + "StackTrace" + temp.StackTrace;
-                logHandler.CLogger.GetInstance().WriteErrorLog(strErrmsg);
+                strErrMsg = strErrorDetail;
+                strErrorDetail = strErrorDetail + "StackTrace" + outerException.StackTrace;
+                logHandler.CLogger.GetInstance().WriteErrorLog(strErrorDetail);
             }
             return false;
         }
@@ -193,16 +193,16 @@ namespace AccessTokenHandler
             }
             catch (Exception ex)
             {
-                var strErrmsg = ex.Message;
-                var temp = ex;
+                var strErrorDetail = ex.Message;
+                var outerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strErrmsg = strErrmsg + ex.InnerException.Message;
+                    strErrorDetail = strErrorDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                strErrMsg = strErrmsg;
-                strErrmsg = strErrmsg + "StackTrace" + temp.StackTrace;
-                logHandler.CLogger.GetInstance().WriteErrorLog(strErrmsg);
+                strErrMsg = strErrorDetail;
+                strErrorDetail = strErrorDetail + "StackTrace" + outerException.StackTrace;
+                logHandler.CLogger.GetInstance().WriteErrorLog(strErrorDetail);
             }
             return false;
         }
