@@ -49,7 +49,6 @@ namespace GraphHandler
                 }
 
                 Created = false;
-                var CalendarFolders = new List<CCalendarProperty>();
                 // Matching ignores case and surrounding spaces, and the first match wins.
                 // GetCalendar returns whatever it collected even on failure, so a failed listing
                 // falls through to creating a new calendar.
@@ -258,9 +257,8 @@ namespace GraphHandler
 
             }
 
-            catch (Exception ex)
+            catch (Exception)
             {
-                string err = ex.Message;
             }
 
             return Calendarlist;
@@ -540,7 +538,6 @@ namespace GraphHandler
                 // not null.
                 if (mapiCalendarobjtobj.Categories != null)
                 {
-                    eventPropertyobj.categories = new string[mapiCalendarobjtobj.Categories.Length];
                     eventPropertyobj.categories = mapiCalendarobjtobj.Categories;
                 }
                 else
@@ -570,16 +567,13 @@ namespace GraphHandler
                     DateTime lastModifiedDateTime = (DateTime)mapiCalendarobjtobj.Properties[805830720L].GetValue();
                     // In this format 'Z' is not a .NET specifier, so it is copied as a literal
                     // after the local-formatted time.
-                    string lastModifiedDateTimeconvert = lastModifiedDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
-
-                    eventPropertyobj.lastModifiedDateTime = lastModifiedDateTimeconvert;
+                    eventPropertyobj.lastModifiedDateTime = lastModifiedDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 }
 
                 if (mapiCalendarobjtobj.Properties.ContainsKey(805765184L))
                 {
                     DateTime createDateTime = (DateTime)mapiCalendarobjtobj.Properties[805765184L].GetValue();
-                    string createDateTimeconvert = createDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    eventPropertyobj.createdDateTime = createDateTimeconvert;
+                    eventPropertyobj.createdDateTime = createDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 }
 
                 DateTime starttime = mapiCalendarobjtobj.StartDate;
@@ -589,21 +583,14 @@ namespace GraphHandler
                 {
                     if (mapiCalendarobjtobj.StartDateTimeZone.KeyName != null)
                     {
-                        string startTimezone = "";
-
-                        startTimezone = mapiCalendarobjtobj.StartDateTimeZone.KeyName;
-                        eventPropertyobj.originalStartTimeZone = startTimezone;
+                        eventPropertyobj.originalStartTimeZone = mapiCalendarobjtobj.StartDateTimeZone.KeyName;
                     }
                 }
                 if (mapiCalendarobjtobj.EndDateTimeZone != null)
                 {
                     if (mapiCalendarobjtobj.EndDateTimeZone.KeyName != null)
                     {
-                        string endTimezone = "";
-
-
-                        endTimezone = mapiCalendarobjtobj.EndDateTimeZone.KeyName;
-                        eventPropertyobj.originalEndTimeZone = endTimezone;
+                        eventPropertyobj.originalEndTimeZone = mapiCalendarobjtobj.EndDateTimeZone.KeyName;
                     }
                 }
                 if ((!mapiCalendarobjtobj.IsAllDay))
@@ -694,8 +681,7 @@ namespace GraphHandler
                 string importance = string.Empty;
                 if (mapiCalendarobjtobj.Properties.ContainsKey(1507331L))
                 {
-                    var properties = mapiCalendarobjtobj.Properties[1507331L].GetValue();
-                    int ss = (int)properties;
+                    int ss = (int)mapiCalendarobjtobj.Properties[1507331L].GetValue();
                     if (ss == 0)
                     {
                         importance = "low";
@@ -798,7 +784,7 @@ namespace GraphHandler
             try
             {
                 string busyStatustype = string.Empty;
-                string busyStatus = (string)mapiCalendarobjtobj.BusyStatus.ToString();
+                string busyStatus = mapiCalendarobjtobj.BusyStatus.ToString();
                 if (busyStatus == "Free")
                 {
                     busyStatustype = "free";
@@ -845,19 +831,17 @@ namespace GraphHandler
                 string sensitivityStatustype = string.Empty;
                 if (mapiCalendarobjtobj.Properties.ContainsKey(6488075L))
                 {
-                    bool propertyvalue = mapiCalendarobjtobj.Properties[6488075L].GetBoolean();
-                    eventPropertyobj.responseRequested = propertyvalue;
+                    eventPropertyobj.responseRequested = mapiCalendarobjtobj.Properties[6488075L].GetBoolean();
                 }
                 if (mapiCalendarobjtobj.Properties.ContainsKey(236650507L))
                 {
-                    bool propertyvalue = mapiCalendarobjtobj.Properties[236650507L].GetBoolean();
-                    eventPropertyobj.hasAttachments = propertyvalue;
+                    eventPropertyobj.hasAttachments = mapiCalendarobjtobj.Properties[236650507L].GetBoolean();
                 }
                 if (mapiCalendarobjtobj.Properties.ContainsKey(3538947L))
                 {
                     // Stored values 0 to 3 map to normal, personal, private and confidential. Any
                     // other value gives an empty sensitivity. A missing property gives normal.
-                    string sensitivityStatus = (string)mapiCalendarobjtobj.Properties[3538947L].GetValue().ToString();
+                    string sensitivityStatus = mapiCalendarobjtobj.Properties[3538947L].GetValue().ToString();
                     if (sensitivityStatus == "0")
                     {
                         sensitivityStatustype = "normal";
@@ -888,8 +872,7 @@ namespace GraphHandler
 
                     if (item.Value.Descriptor.Name == "HideAttendeeList")
                     {
-                        bool val = item.Value.GetBoolean();
-                        eventPropertyobj.hideAttendees = val;
+                        eventPropertyobj.hideAttendees = item.Value.GetBoolean();
                     }
                     if (item.Value.Descriptor.CanonicalName != null) {
                         if (item.Value.Descriptor.Name == "SkypeTeamsMeetingUrl")
@@ -899,14 +882,12 @@ namespace GraphHandler
                         }
                         if (item.Value.Descriptor.Name == "EventClientId")
                         {
-                            string val = item.Value.GetValue()?.ToString();
-                            eventPropertyobj.transactionId = val;
+                            eventPropertyobj.transactionId = item.Value.GetValue()?.ToString();
 
                         }
                         if (item.Value.Descriptor.CanonicalName == "PidTagChangeKey")
                         {
-                            string val = item.Value.GetValue()?.ToString();
-                            eventPropertyobj.changeKey = val;
+                            eventPropertyobj.changeKey = item.Value.GetValue()?.ToString();
 
                         }
                     }
@@ -1033,8 +1014,7 @@ namespace GraphHandler
                         }
                         recurrenceobj.pattern = patternobj;
 
-                        recurrenceRange recurrenceobjRange;
-                        recurrenceobjRange = new recurrenceRange();
+                        recurrenceRange recurrenceobjRange = new recurrenceRange();
                         recurrenceobjRange.startDate = mapiCalendarobjtobj.Recurrence.RecurrencePattern.StartDate.Date.ToString("yyyy-MM-dd");
                         recurrenceobjRange.endDate = mapiCalendarobjtobj.Recurrence.RecurrencePattern.EndDate.ToString("yyyy-MM-dd");
                         // The recurrence time zone is set only when the recurrence has a time zone
@@ -1128,8 +1108,7 @@ namespace GraphHandler
                 }
                if(eventPropertyobj.locations.Count == 0)
                 {
-                    string LocationName = string.Empty;
-                    LocationName = mapiCalendarobjtobj.Location;
+                    string LocationName = mapiCalendarobjtobj.Location;
                     if(LocationName != string.Empty)
                     {
                         Location locations = new Location();

@@ -69,11 +69,10 @@ namespace GraphHandler
                                 }
                             }
                             string strChildcontactfolderId = string.Empty;
-                            List<ContactFolderProperty> lstcontactfolder = new List<ContactFolderProperty>();
                             // contactId is passed by ref but GetContactFolder does not change it;
                             // it only chooses between listing top-level folders and listing the
                             // children of contactId.
-                            lstcontactfolder = this.GetContactFolder(UserEmail,AccessToken,ref contactId, ref strErrorMessage);
+                            List<ContactFolderProperty> lstcontactfolder = this.GetContactFolder(UserEmail,AccessToken,ref contactId, ref strErrorMessage);
                             // Names match case-insensitively and ignore surrounding spaces, and
                             // the first match wins if several folders share a name.
                             ContactFolderProperty contactFolderDetail = lstcontactfolder.Where(x => x.displayName.ToLower().Trim() == folder.ToLower().Trim()).FirstOrDefault();
@@ -127,7 +126,6 @@ namespace GraphHandler
                         {
                             string strChildcontactfolderId = string.Empty;
                             // objChildList is never used; all calls go through this instance.
-                            CContact objChildList = new CContact();
                             // A folder created on this run has no children yet, so deeper levels
                             // skip the lookup and are created straight away, which saves one GET
                             // per level.
@@ -137,8 +135,7 @@ namespace GraphHandler
                             }
                             else
                             {
-                                List<ContactFolderProperty> lstcontactfolder = new List<ContactFolderProperty>();
-                                lstcontactfolder = this.GetContactFolder(UserEmail, AccessToken, ref contactId, ref strErrorMessage);
+                                List<ContactFolderProperty> lstcontactfolder = this.GetContactFolder(UserEmail, AccessToken, ref contactId, ref strErrorMessage);
                                 ContactFolderProperty contactFolderDetail = lstcontactfolder.Where(x => x.displayName.ToLower().Trim() == folder.ToLower().Trim()).FirstOrDefault();
                                 if (contactFolderDetail != null)
                                 {
@@ -180,10 +177,9 @@ namespace GraphHandler
                 }
             }
 
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Failures outside the loop are swallowed and the current contactId is returned.
-                string strErrMsg = ex.Message;
             }
             return contactId;
         }
@@ -645,8 +641,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[805371935].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strDisplayName = propertyValue;
-                            cContactProperty.displayName = strDisplayName;
+                            cContactProperty.displayName = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(973406239))
@@ -654,8 +649,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[973406239].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strGeneration = propertyValue;
-                            cContactProperty.generation = strGeneration;
+                            cContactProperty.generation = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(973471775))
@@ -663,8 +657,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[973471775].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strGivenName = propertyValue;
-                            cContactProperty.givenName = strGivenName;
+                            cContactProperty.givenName = propertyValue;
                         }
                     }
                     // businessPhones is reset before the lookup, so a contact without the key gets
@@ -708,8 +701,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[974192671].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strSurname = propertyValue;
-                            cContactProperty.surname = strSurname;
+                            cContactProperty.surname = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(978386975))
@@ -717,8 +709,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[978386975].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string sBusinessHomePage = propertyValue;
-                            cContactProperty.businessHomePage = sBusinessHomePage;
+                            cContactProperty.businessHomePage = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(974520351))
@@ -726,8 +717,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[974520351].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strCompanyName = propertyValue;
-                            cContactProperty.companyName = strCompanyName;
+                            cContactProperty.companyName = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(977600543))
@@ -735,8 +725,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[977600543].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strTitle = propertyValue;
-                            cContactProperty.title = strTitle;
+                            cContactProperty.title = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(976224287))
@@ -744,8 +733,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[976224287].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strAssistantName = propertyValue;
-                            cContactProperty.assistantName = strAssistantName;
+                            cContactProperty.assistantName = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(974913567))
@@ -753,8 +741,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[974913567].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string sMobilePhone = propertyValue;
-                            cContactProperty.mobilePhone = sMobilePhone;
+                            cContactProperty.mobilePhone = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(974716959))
@@ -762,8 +749,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[974716959].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strOfficeLocation = propertyValue;
-                            cContactProperty.officeLocation = strOfficeLocation;
+                            cContactProperty.officeLocation = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(974651423))
@@ -771,8 +757,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[974651423].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string sDepartment = propertyValue;
-                            cContactProperty.department = sDepartment;
+                            cContactProperty.department = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(977666079))
@@ -780,8 +765,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[977666079].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strProfession = propertyValue;
-                            cContactProperty.profession = strProfession;
+                            cContactProperty.profession = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(978190367))
@@ -789,17 +773,14 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[978190367].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strManager = propertyValue;
-                            cContactProperty.manager = strManager;
+                            cContactProperty.manager = propertyValue;
                         }
                     }
                     // The cast to DateTime throws if the value is of another type, which skips
                     // every field after this one through the catch.
                     if (mapiContactobj.Properties.ContainsKey(977403968))
                     {
-                        var dateTimeProperty = string.Empty;
-                        dateTimeProperty = ((DateTime)mapiContactobj.Properties[977403968].GetValue()).ToString("yyyy-MM-ddTHH:mm:ssZ");
-                        cContactProperty.birthday = dateTimeProperty;
+                        cContactProperty.birthday = ((DateTime)mapiContactobj.Properties[977403968].GetValue()).ToString("yyyy-MM-ddTHH:mm:ssZ");
                     }
                     if (mapiContactobj.Properties.ContainsKey(977338432))
                     {
@@ -811,8 +792,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[977535007].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string sMiddleName = propertyValue;
-                            cContactProperty.middleName = sMiddleName;
+                            cContactProperty.middleName = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(978255903))
@@ -820,8 +800,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[978255903].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string sNickName = propertyValue;
-                            cContactProperty.nickName = sNickName;
+                            cContactProperty.nickName = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(977797151))
@@ -829,8 +808,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[977797151].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strSpouseName = propertyValue;
-                            cContactProperty.spouseName = strSpouseName;
+                            cContactProperty.spouseName = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(974585887))
@@ -838,8 +816,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[974585887].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strJobTitle = propertyValue;
-                            cContactProperty.jobTitle = strJobTitle;
+                            cContactProperty.jobTitle = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(2148401183))
@@ -847,8 +824,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[2148401183].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strYomiGivenName = propertyValue;
-                            cContactProperty.yomiGivenName = strYomiGivenName;
+                            cContactProperty.yomiGivenName = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(2148335647))
@@ -856,8 +832,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[2148335647].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strYomiSurname = propertyValue;
-                            cContactProperty.yomiSurname = strYomiSurname;
+                            cContactProperty.yomiSurname = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(2148270111))
@@ -887,15 +862,13 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[2147876895].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string fileAs = propertyValue;
-                            cContactProperty.fileAs = fileAs;
+                            cContactProperty.fileAs = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(805765184))
                     {
                         DateTime Details = (DateTime)mapiContactobj.Properties[805765184].GetValue();
-                        string datetime = Details.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                        cContactProperty.createdDateTime = datetime;
+                        cContactProperty.createdDateTime = Details.ToString("yyyy-MM-ddTHH:mm:ssZ");
                     }
                     if (mapiContactobj.Properties.ContainsKey(805830720))
                     {
@@ -932,9 +905,8 @@ namespace GraphHandler
                     cContactProperty.middleName = mapiContactobj.NameInfo.MiddleName?.ToString();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrMsg = ex.Message;
             }
         }
         /// <summary>
@@ -1077,9 +1049,8 @@ namespace GraphHandler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrMsg = ex.Message;
             }
         }
 
@@ -1236,9 +1207,8 @@ namespace GraphHandler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrMsg = ex.Message;
             }
         }
         /// <summary>
@@ -1262,9 +1232,8 @@ namespace GraphHandler
                     cContactProperty.jobTitle = mapiContactobj.ProfessionalInfo.Title?.ToString();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrMsg = ex.Message;
             }
         }
         /// <summary>
@@ -1287,9 +1256,8 @@ namespace GraphHandler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrMsg = ex.Message;
             }
         }
         /// <summary>
@@ -1341,9 +1309,8 @@ namespace GraphHandler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrMsg = ex.Message;
             }
         }
         /// <summary>
@@ -1361,8 +1328,7 @@ namespace GraphHandler
                         // A value that is not a DateTime throws, and the catch skips the yomi
                         // fields after it.
                         DateTime Details = (DateTime)mapiContactobj.Properties[805765184].GetValue();
-                        string datetime = Details.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                        cContactProperty.createdDateTime = datetime;
+                        cContactProperty.createdDateTime = Details.ToString("yyyy-MM-ddTHH:mm:ssZ");
                     }
                     if (mapiContactobj.Properties.ContainsKey(2148401183))
                     {
@@ -1371,8 +1337,7 @@ namespace GraphHandler
                         // below is set as-is, including null.
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strYomiGivenName = propertyValue;
-                            cContactProperty.yomiGivenName = strYomiGivenName;
+                            cContactProperty.yomiGivenName = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(2148335647))
@@ -1380,8 +1345,7 @@ namespace GraphHandler
                         string propertyValue = mapiContactobj.Properties[2148335647].GetValue()?.ToString();
                         if (!string.IsNullOrEmpty(propertyValue))
                         {
-                            string strYomiSurname = propertyValue;
-                            cContactProperty.yomiSurname = strYomiSurname;
+                            cContactProperty.yomiSurname = propertyValue;
                         }
                     }
                     if (mapiContactobj.Properties.ContainsKey(2148270111))
@@ -1391,9 +1355,8 @@ namespace GraphHandler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrMsg = ex.Message;
             }
         }
         /// <summary>
@@ -1428,9 +1391,8 @@ namespace GraphHandler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strErrMsg = ex.Message;
             }
         }
     }

@@ -719,7 +719,6 @@ namespace GraphHandler
             {
                 if (emailMessage.Categories != null)
                 {
-                    emailRequestBody.categories = new string[emailMessage.Categories.Length];
                     emailRequestBody.categories = emailMessage.Categories;
                 }
                 else
@@ -881,9 +880,7 @@ namespace GraphHandler
 
                 if (mapiMessage.Headers.Count > 0)
                 {
-                    Dictionary<string, string> keyValuepair = new Dictionary<string, string>();
-                    string[] sAllKeys = new string[mapiMessage.Headers.Keys.Count];
-                    sAllKeys = mapiMessage.Headers.AllKeys;
+                    string[] sAllKeys = mapiMessage.Headers.AllKeys;
 
                     for (int i = 0; i < sAllKeys.Length; i++)
                     {
@@ -1233,15 +1230,12 @@ namespace GraphHandler
         {
             try
             {
-                object conversation = new object();
-                
                 if(mapiMessage.Properties.ContainsKey(806551810))
                 {
                     object value = mapiMessage.Properties[806551810].GetValue();
                     if(value != null)
                     {
-                        conversation = value;
-                        emailRequestBody.conversationId = conversation;
+                        emailRequestBody.conversationId = value;
                     }
                 }
                
@@ -1371,8 +1365,7 @@ namespace GraphHandler
                 {
                     // Requires the property to hold a bool. A different type throws and is logged,
                     // and the flag is left unset.
-                    bool isDeliveryReceiptRequested = (bool)emailMessage.Properties[2293771].GetValue();
-                    emailRequestBody.isDeliveryReceiptRequested = isDeliveryReceiptRequested;
+                    emailRequestBody.isDeliveryReceiptRequested = (bool)emailMessage.Properties[2293771].GetValue();
                 }
             }
             catch(Exception ex)

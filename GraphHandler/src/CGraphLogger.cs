@@ -48,9 +48,8 @@ namespace GraphHandler
                 // first entry.
                 File.Create(m_strMigrationLogFile).Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
         }
 
@@ -69,9 +68,8 @@ namespace GraphHandler
                 }
                 return LogInstance;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
                 return null;
             }
         }
@@ -92,9 +90,8 @@ namespace GraphHandler
                 WriteMessage(strFileName, string.Format("[{0}] [{1}_{2}({3})]  [{4}] ", DateTime.Now, Path.GetFileName(file), member, line, message));
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
         }
 
@@ -124,9 +121,8 @@ namespace GraphHandler
                     strWriter.Flush();
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                string str = ex.Message;
             }
         }
 
@@ -160,9 +156,8 @@ namespace GraphHandler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
         }
 
@@ -187,9 +182,8 @@ namespace GraphHandler
                     strWriter.Flush();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
             }
         }
 
@@ -205,9 +199,8 @@ namespace GraphHandler
                     strWriter.Flush();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
             }
         }
 
@@ -249,9 +242,8 @@ namespace GraphHandler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
         }
 
@@ -276,9 +268,8 @@ namespace GraphHandler
                 WriteMessage(sFilePath, string.Format("[{0}] [{1}_{2}({3})]  [{4}] ", DateTime.Now, Path.GetFileName(file), member, line, message));
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
         }
 
@@ -301,9 +292,8 @@ namespace GraphHandler
                 WriteMessage(sFilePath, string.Format("[{0}] [{1}_{2}({3})]  [{4}] ", DateTime.Now, Path.GetFileName(file), member, line, message));
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
         }
     }

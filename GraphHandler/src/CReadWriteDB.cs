@@ -30,9 +30,8 @@ namespace GraphHandler
         {
             m_strUserEmailId = UserEmailId;
 
-            List<string> FolderlistName = FolderNameList;
             ReplaceInvalidCharacters(ref m_strUserEmailId);
-            GetEDBDbPath(FolderlistName);
+            GetEDBDbPath(FolderNameList);
         }
         private void GetEDBDbPath(List<string> FolderNameList)
         {
@@ -197,7 +196,7 @@ namespace GraphHandler
                     var sqlCommand = new SQLiteCommand("INSERT INTO SourceFolderMessages" +
                                                        " VALUES (@messageId)", m_Connection);
                     sqlCommand.Parameters.AddWithValue("@messageId", strInternetMessageId);
-                    var ret = sqlCommand.ExecuteNonQuery();
+                    sqlCommand.ExecuteNonQuery();
                     return true;
                 }
                
@@ -246,7 +245,6 @@ namespace GraphHandler
             }
             catch (Exception ex)
             {
-                string strExMessage = ex.Message;
                 string strErrorMessage = ex.Message;
                 while (ex.InnerException != null)
                 {

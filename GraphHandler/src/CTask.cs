@@ -36,11 +36,10 @@ namespace GraphHandler
                     }
                 }
                 List<TodoListProperty> TaskList = new List<TodoListProperty>();
-                CTask MigTaskObj = new CTask();
                 // All lists are loaded on every call through the delta query. Paging stops at the
                 // first failed response, so on an error only the pages already read are searched,
                 // and a new list may be created.
-                MigTaskObj.GetTodoList(AcessToken, ref strErrorMessage, UserEmail, TaskList);
+                GetTodoList(AcessToken, ref strErrorMessage, UserEmail, TaskList);
                 // Names are compared case-insensitively and after trimming, so "Work" matches an
                 // existing " work ". The first match wins when several lists share a name.
                 TodoListProperty toDoObj = TaskList.Where(x => x.displayName.ToLower().Trim() == FolderName.ToLower().Trim()).FirstOrDefault();
@@ -296,9 +295,8 @@ namespace GraphHandler
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strError = ex.Message;
             }
         }
         /// <summary>
@@ -312,13 +310,10 @@ namespace GraphHandler
             {
                 CTaskProperty taskObj = new CTaskProperty();
                 taskObj.title = Mapitaskobj.Subject;
-                bool reminderSet = Mapitaskobj.ReminderSet;
-                taskObj.isReminderOn = reminderSet;
-                RecurrenceProperty recurrenceObj = new RecurrenceProperty();
+                taskObj.isReminderOn = Mapitaskobj.ReminderSet;
                 // Recurrence is always sent as null here, because the body is built without
                 // calling GetRecurrence.
-                recurrenceObj = null;
-                taskObj.recurrence = recurrenceObj;
+                taskObj.recurrence = null;
                 GetAllTime(Mapitaskobj, taskObj);
                 GetStatus(Mapitaskobj, taskObj);
                 GetCategory(Mapitaskobj, taskObj);
@@ -428,14 +423,12 @@ namespace GraphHandler
                 if (mapitaskobj.Properties.ContainsKey(805830720))
                 {
                     DateTime dateTime = (DateTime)mapitaskobj.Properties[805830720].GetValue();
-                    string lastinsertDate = dateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    taskPropertyobj.lastModifiedDateTime = lastinsertDate;
+                    taskPropertyobj.lastModifiedDateTime = dateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 }
                 if (mapitaskobj.Properties.ContainsKey(805765184))
                 {
                     DateTime createdDate = (DateTime)mapitaskobj.Properties[805765184].GetValue();
-                    string CreatedonDate = createdDate.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    taskPropertyobj.createdDateTime = CreatedonDate;
+                    taskPropertyobj.createdDateTime = createdDate.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 }
 
             }
@@ -615,8 +608,7 @@ namespace GraphHandler
                                 // A flags enum prints as a comma-and-space list, for example
                                 // "Monday, Wednesday". After lowering and splitting on commas,
                                 // entries after the first keep a leading space.
-                                string[] Weekdays = cm.DayOfWeek.ToString().ToLower().Split(',');
-                                pattern.daysOfWeek = Weekdays;
+                                pattern.daysOfWeek = cm.DayOfWeek.ToString().ToLower().Split(',');
                             }
                         }
                         if (frequency == "Monthly")
@@ -635,8 +627,7 @@ namespace GraphHandler
                                 pattern.type = "relativeMonthly";
                                 if (cm.GetType().GetProperty("DayOfWeek") != null)
                                 {
-                                    string[] Weekdays = cm.DayOfWeek.ToString().ToLower().Split(',');
-                                    pattern.daysOfWeek = Weekdays;
+                                    pattern.daysOfWeek = cm.DayOfWeek.ToString().ToLower().Split(',');
                                 }
 
                             }
@@ -657,8 +648,7 @@ namespace GraphHandler
                                 pattern.type = "relativeYearly";
                                 if (cm.GetType().GetProperty("DayOfWeek") != null)
                                 {
-                                    string[] Weekdays = cm.DayOfWeek.ToString().ToLower().Split(',');
-                                    pattern.daysOfWeek = Weekdays;
+                                    pattern.daysOfWeek = cm.DayOfWeek.ToString().ToLower().Split(',');
                                 }
 
                             }

@@ -85,7 +85,7 @@ namespace GraphHandler
                         return true;
                 }
             }
-            catch (Exception ex) { string str = ex.Message; }
+            catch (Exception) { }
             return false;
         }
         public IEWSClient GetAsposeEWSClient(string strMailbox,ref string strErrorMsg)
@@ -191,7 +191,7 @@ namespace GraphHandler
                     return true;
 
             }
-            catch (Exception ex) { string str = ex.Message; }
+            catch (Exception) { }
             return false;
         }
         public bool CheckEWSExpired()
@@ -202,7 +202,7 @@ namespace GraphHandler
                     return true;
 
             }
-            catch (Exception ex) { string str = ex.Message; }
+            catch (Exception) { }
             return false;
         }
     }
