@@ -295,8 +295,8 @@ namespace GraphHandler
 
                 if (response.IsSuccessful)
                 {
-                    JObject foldercreated = JObject.Parse(response.Content);
-                    CalendarId = foldercreated["id"].ToString();
+                    JObject responseJson = JObject.Parse(response.Content);
+                    CalendarId = responseJson["id"].ToString();
                     bCreated = true;
                     return;
                 }
@@ -304,11 +304,11 @@ namespace GraphHandler
                 {
                     // This assumes the error body is JSON with error.code and error.message. Any
                     // other body throws here and is logged by the catch below.
-                    JObject foldercreated = JObject.Parse(response.Content);
+                    JObject responseJson = JObject.Parse(response.Content);
                     var statuscode = response.StatusCode.ToString();
                     var statusdescription = response.StatusDescription.ToString();
-                    var errorcode = foldercreated["error"]["code"].ToString();
-                    var errormsg = foldercreated["error"]["message"].ToString();
+                    var errorcode = responseJson["error"]["code"].ToString();
+                    var errormsg = responseJson["error"]["message"].ToString();
 
                     strErrorMessage = "ErrorCode: " + errorcode + "\r\nErrorMessage: " + errormsg + "\r\nStatusCode: " + statuscode + "\r\nStatusDescription: " + statusdescription;
                     logger.WriteMigrationLog(string.Format("Error Occur While Creating Calendar:  {0} {1}", strErrorMessage, DateTime.Now));
@@ -337,7 +337,7 @@ namespace GraphHandler
                 string requestBody = string.Empty;
                 List<Attachments> attachmentsList = new List<Attachments>();
                 GetRequestBody(calendarMessage, ref requestBody, attachmentsList, ref Error);
-                int Retryimeout = 0;
+                int RetryCount = 0;
                 Boolean RetrySend = false;
 
                 // An empty body means building the event failed, and that failure is already
@@ -366,8 +366,8 @@ namespace GraphHandler
                             {
                                 // Attachments need the new event's id, so they can only be posted
                                 // after the event is created.
-                                JObject foldercreated = JObject.Parse(response.Content);
-                                string appointmentId = foldercreated["id"].ToString();
+                                JObject responseJson = JObject.Parse(response.Content);
+                                string appointmentId = responseJson["id"].ToString();
 
                                 AttachFiles(userEmail, accessToken, calendarfolderId, appointmentId, attachmentsList,UploadingTime, ref Error);
                             }
@@ -375,15 +375,15 @@ namespace GraphHandler
                         else
                         {
                             bCreated = false;
-                            JObject foldercreated = JObject.Parse(response.Content);
+                            JObject responseJson = JObject.Parse(response.Content);
                             var statuscode = response.StatusCode.ToString();
                             var statusdescription = response.StatusDescription.ToString();
-                            var errorcode = foldercreated["error"]["code"].ToString();
-                            var errormsg = foldercreated["error"]["message"].ToString();
+                            var errorcode = responseJson["error"]["code"].ToString();
+                            var errormsg = responseJson["error"]["message"].ToString();
                             Error = "ErrorCode: " + errorcode + "\r\nErrorMessage: " + errormsg + "\r\nStatusCode: " + statuscode + "\r\nStatusDescription: " + statusdescription;
                             logger.WriteMigrationLog(string.Format("Error Occur While Creating Calendar Appointment:  {0}   {1}", Error, DateTime.Now));
                             RetrySend = true;
-                            if (Retryimeout >= 5)
+                            if (RetryCount >= 5)
                             {
                                 RetrySend = false;
                             }
@@ -392,8 +392,8 @@ namespace GraphHandler
                             // Waits ten seconds after a failed POST before the loop condition is
                             // checked.
                             Thread.Sleep(10000);
-                            logger.WriteMigrationLog(string.Format("Error Occur While Creating Contact Retrying {0}: {1}", Retryimeout.ToString(), DateTime.Now));
-                            Retryimeout = Retryimeout + 1;
+                            logger.WriteMigrationLog(string.Format("Error Occur While Creating Contact Retrying {0}: {1}", RetryCount.ToString(), DateTime.Now));
+                            RetryCount = RetryCount + 1;
                         }
                     } while (RetrySend);
                 }
@@ -442,9 +442,9 @@ namespace GraphHandler
                             // generic message is used instead.
                             if (!string.IsNullOrEmpty(attachmentResponse.Content))
                             {
-                                JObject foldercreated = JObject.Parse(attachmentResponse.Content);
-                                var errorcode = foldercreated["error"]["code"].ToString();
-                                var errormsg = foldercreated["error"]["message"].ToString();
+                                JObject responseJson = JObject.Parse(attachmentResponse.Content);
+                                var errorcode = responseJson["error"]["code"].ToString();
+                                var errormsg = responseJson["error"]["message"].ToString();
                                 error = "ErrorCode: " + errorcode + "\r\nErrorMessage: " + errormsg;
                                 Error = Error + "\r\n" + error;
 
@@ -479,7 +479,7 @@ namespace GraphHandler
         /// Get step catches and logs its own errors, so a failing step leaves its fields unset and
         /// the rest of the event is still built.
         /// </summary>
-        private void GetRequestBody(MapiCalendar mapiCalendarobjtobj, ref string requestBody, List<Attachments> attachmentsList, ref string strerrorMessage)
+        private void GetRequestBody(MapiCalendar mapiCalendarobj, ref string requestBody, List<Attachments> attachmentsList, ref string strerrorMessage)
         {
             CGraphLogger logger = CGraphLogger.GetInstance();
             try
@@ -487,24 +487,24 @@ namespace GraphHandler
                 CEventProperty eventPropertyobj = new CEventProperty();
                 // The event is sent marked as a draft.
                 eventPropertyobj.isDraft = true;
-                eventPropertyobj.subject = mapiCalendarobjtobj.Subject;
-                eventPropertyobj.isReminderOn = mapiCalendarobjtobj.ReminderSet;
-                eventPropertyobj.allowNewTimeProposals = mapiCalendarobjtobj.AppointmentCounterProposal;
-                GetAllTime(mapiCalendarobjtobj, eventPropertyobj);
-                GetProperty(mapiCalendarobjtobj, eventPropertyobj);
-                GetOrganizar(mapiCalendarobjtobj, eventPropertyobj);
-                GetAttendees(mapiCalendarobjtobj, eventPropertyobj);
-                GetLocations(mapiCalendarobjtobj, eventPropertyobj);
-                GetShowStatus(mapiCalendarobjtobj, eventPropertyobj);
-                GetImportance(mapiCalendarobjtobj, eventPropertyobj);
-                GetRecurrence(mapiCalendarobjtobj, eventPropertyobj);
-                GetCalendarBody(mapiCalendarobjtobj, eventPropertyobj);
-                GetResposneStatus(mapiCalendarobjtobj, eventPropertyobj);
-                GetSingleExtendedProperty(mapiCalendarobjtobj, eventPropertyobj);
+                eventPropertyobj.subject = mapiCalendarobj.Subject;
+                eventPropertyobj.isReminderOn = mapiCalendarobj.ReminderSet;
+                eventPropertyobj.allowNewTimeProposals = mapiCalendarobj.AppointmentCounterProposal;
+                GetAllTime(mapiCalendarobj, eventPropertyobj);
+                GetProperty(mapiCalendarobj, eventPropertyobj);
+                GetOrganizar(mapiCalendarobj, eventPropertyobj);
+                GetAttendees(mapiCalendarobj, eventPropertyobj);
+                GetLocations(mapiCalendarobj, eventPropertyobj);
+                GetShowStatus(mapiCalendarobj, eventPropertyobj);
+                GetImportance(mapiCalendarobj, eventPropertyobj);
+                GetRecurrence(mapiCalendarobj, eventPropertyobj);
+                GetCalendarBody(mapiCalendarobj, eventPropertyobj);
+                GetResposneStatus(mapiCalendarobj, eventPropertyobj);
+                GetSingleExtendedProperty(mapiCalendarobj, eventPropertyobj);
                 // Attachments go into the separate list, not the event JSON, because they are
                 // posted after the event exists.
-                GetAttachments(attachmentsList, mapiCalendarobjtobj);
-                GetCategories(mapiCalendarobjtobj, eventPropertyobj);
+                GetAttachments(attachmentsList, mapiCalendarobj);
+                GetCategories(mapiCalendarobj, eventPropertyobj);
 
                 requestBody = JsonConvert.SerializeObject(eventPropertyobj);
                 JObject myObject = JObject.Parse(requestBody);
@@ -530,15 +530,15 @@ namespace GraphHandler
             }
         }
 
-        private void GetCategories(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetCategories(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 // A null category list becomes an empty array, so categories serializes as [] and
                 // not null.
-                if (mapiCalendarobjtobj.Categories != null)
+                if (mapiCalendarobj.Categories != null)
                 {
-                    eventPropertyobj.categories = mapiCalendarobjtobj.Categories;
+                    eventPropertyobj.categories = mapiCalendarobj.Categories;
                 }
                 else
                 {
@@ -558,52 +558,52 @@ namespace GraphHandler
         /// Sets the created and modified stamps, original time zones, and start and end times,
         /// handling all-day and timed items differently.
         /// </summary>
-        private void GetAllTime(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetAllTime(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
-                if (mapiCalendarobjtobj.Properties.ContainsKey(805830720L))
+                if (mapiCalendarobj.Properties.ContainsKey(805830720L))
                 {
-                    DateTime lastModifiedDateTime = (DateTime)mapiCalendarobjtobj.Properties[805830720L].GetValue();
+                    DateTime lastModifiedDateTime = (DateTime)mapiCalendarobj.Properties[805830720L].GetValue();
                     // In this format 'Z' is not a .NET specifier, so it is copied as a literal
                     // after the local-formatted time.
                     eventPropertyobj.lastModifiedDateTime = lastModifiedDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 }
 
-                if (mapiCalendarobjtobj.Properties.ContainsKey(805765184L))
+                if (mapiCalendarobj.Properties.ContainsKey(805765184L))
                 {
-                    DateTime createDateTime = (DateTime)mapiCalendarobjtobj.Properties[805765184L].GetValue();
+                    DateTime createDateTime = (DateTime)mapiCalendarobj.Properties[805765184L].GetValue();
                     eventPropertyobj.createdDateTime = createDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 }
 
-                DateTime starttime = mapiCalendarobjtobj.StartDate;
+                DateTime starttime = mapiCalendarobj.StartDate;
                 // The original time zone names are set only when the item carries a zone with a
                 // key name.
-                if (mapiCalendarobjtobj.StartDateTimeZone != null)
+                if (mapiCalendarobj.StartDateTimeZone != null)
                 {
-                    if (mapiCalendarobjtobj.StartDateTimeZone.KeyName != null)
+                    if (mapiCalendarobj.StartDateTimeZone.KeyName != null)
                     {
-                        eventPropertyobj.originalStartTimeZone = mapiCalendarobjtobj.StartDateTimeZone.KeyName;
+                        eventPropertyobj.originalStartTimeZone = mapiCalendarobj.StartDateTimeZone.KeyName;
                     }
                 }
-                if (mapiCalendarobjtobj.EndDateTimeZone != null)
+                if (mapiCalendarobj.EndDateTimeZone != null)
                 {
-                    if (mapiCalendarobjtobj.EndDateTimeZone.KeyName != null)
+                    if (mapiCalendarobj.EndDateTimeZone.KeyName != null)
                     {
-                        eventPropertyobj.originalEndTimeZone = mapiCalendarobjtobj.EndDateTimeZone.KeyName;
+                        eventPropertyobj.originalEndTimeZone = mapiCalendarobj.EndDateTimeZone.KeyName;
                     }
                 }
-                if ((!mapiCalendarobjtobj.IsAllDay))
+                if ((!mapiCalendarobj.IsAllDay))
                 {
                     DTime startusertime = new DTime();
                     DTime endusertime = new DTime();
                     // The clock value is sent as it stands. The zone label is the DateTimeKind
                     // name ("Utc", "Local" or "Unspecified"), not a zone id.
-                    startusertime.dateTime = mapiCalendarobjtobj.StartDate;
-                    startusertime.timeZone = mapiCalendarobjtobj.StartDate.Kind.ToString();
+                    startusertime.dateTime = mapiCalendarobj.StartDate;
+                    startusertime.timeZone = mapiCalendarobj.StartDate.Kind.ToString();
 
-                    endusertime.dateTime = mapiCalendarobjtobj.EndDate;
-                    endusertime.timeZone = mapiCalendarobjtobj.EndDate.Kind.ToString();
+                    endusertime.dateTime = mapiCalendarobj.EndDate;
+                    endusertime.timeZone = mapiCalendarobj.EndDate.Kind.ToString();
                     eventPropertyobj.start = startusertime;
                     eventPropertyobj.end = endusertime;
                 }
@@ -614,9 +614,9 @@ namespace GraphHandler
                     // All-day items are cut to midnight of the local date on both ends. The end
                     // always carries the "UTC" label.
                     startusertime.dateTime = starttime.ToLocalTime().ToString("yyyy-MM-ddT00:00:00");
-                    startusertime.timeZone = mapiCalendarobjtobj.StartDate.Kind.ToString();
+                    startusertime.timeZone = mapiCalendarobj.StartDate.Kind.ToString();
 
-                    endusertime.dateTime = mapiCalendarobjtobj.EndDate.ToLocalTime().ToString("yyyy-MM-ddT00:00:00");
+                    endusertime.dateTime = mapiCalendarobj.EndDate.ToLocalTime().ToString("yyyy-MM-ddT00:00:00");
                     endusertime.timeZone = "UTC";
                     eventPropertyobj.start = startusertime;
                     eventPropertyobj.end = endusertime;
@@ -636,24 +636,24 @@ namespace GraphHandler
         /// Maps the body type to the service's names: PlainText becomes Text with the plain body,
         /// while every other type sends BodyHtml. Rtf is relabelled as Html.
         /// </summary>
-        private void GetCalendarBody(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetCalendarBody(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 ContentBody contentBodyobj = new ContentBody();
-                contentBodyobj.contentType = mapiCalendarobjtobj.BodyType.ToString();
+                contentBodyobj.contentType = mapiCalendarobj.BodyType.ToString();
                 if (contentBodyobj.contentType == "PlainText")
                 {
                     contentBodyobj.contentType = "Text";
-                    contentBodyobj.content = mapiCalendarobjtobj.Body;
+                    contentBodyobj.content = mapiCalendarobj.Body;
                 }
                 else if (contentBodyobj.contentType == "Html")
                 {
-                    contentBodyobj.content = mapiCalendarobjtobj.BodyHtml;
+                    contentBodyobj.content = mapiCalendarobj.BodyHtml;
                 }
                 else
                 {
-                    contentBodyobj.content = mapiCalendarobjtobj.BodyHtml;
+                    contentBodyobj.content = mapiCalendarobj.BodyHtml;
                 }
                 if (contentBodyobj.contentType == "Rtf")
                 {
@@ -674,23 +674,23 @@ namespace GraphHandler
         /// Values 0, 1 and 2 map to low, normal and high. Any other stored value leaves importance
         /// as an empty string. A missing property means normal.
         /// </summary>
-        private void GetImportance(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetImportance(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 string importance = string.Empty;
-                if (mapiCalendarobjtobj.Properties.ContainsKey(1507331L))
+                if (mapiCalendarobj.Properties.ContainsKey(1507331L))
                 {
-                    int ss = (int)mapiCalendarobjtobj.Properties[1507331L].GetValue();
-                    if (ss == 0)
+                    int importanceValue = (int)mapiCalendarobj.Properties[1507331L].GetValue();
+                    if (importanceValue == 0)
                     {
                         importance = "low";
                     }
-                    else if (ss == 1)
+                    else if (importanceValue == 1)
                     {
                         importance = "normal";
                     }
-                    else if (ss == 2)
+                    else if (importanceValue == 2)
                     {
                         importance = "high";
                     }
@@ -710,16 +710,16 @@ namespace GraphHandler
             }
         }
 
-        private void GetOrganizar(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetOrganizar(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 Recipient organizarobj = new Recipient();
-                if (mapiCalendarobjtobj.Organizer != null)
+                if (mapiCalendarobj.Organizer != null)
                 {
                     EmailAdddress emailAdddressobj = new EmailAdddress();
-                    emailAdddressobj.address = mapiCalendarobjtobj.Organizer.EmailAddress;
-                    emailAdddressobj.name = mapiCalendarobjtobj.Organizer.DisplayName;
+                    emailAdddressobj.address = mapiCalendarobj.Organizer.EmailAddress;
+                    emailAdddressobj.name = mapiCalendarobj.Organizer.DisplayName;
                     organizarobj.emailAddress = emailAdddressobj;
                 }
                 eventPropertyobj.organizer = organizarobj;
@@ -736,14 +736,14 @@ namespace GraphHandler
         /// To recipients become required and CC recipients optional. BCC recipients are sent with
         /// the type "resource". Other recipient types leave type unset but are still added.
         /// </summary>
-        private void GetAttendees(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetAttendees(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 List<AttendeesProperty> attendeesPropertyobj = new List<AttendeesProperty>();
-                if (mapiCalendarobjtobj.Attendees != null)
+                if (mapiCalendarobj.Attendees != null)
                 {
-                    foreach (MapiRecipient mailRecipient in mapiCalendarobjtobj.Attendees.AppointmentRecipients)
+                    foreach (MapiRecipient mailRecipient in mapiCalendarobj.Attendees.AppointmentRecipients)
                     {
                         EmailAdddress emailAdddressobj = new EmailAdddress();
                         emailAdddressobj.address = mailRecipient.EmailAddress;
@@ -779,12 +779,12 @@ namespace GraphHandler
         /// Maps the busy status name to the service's showAs value. Unmatched names become
         /// "unknown".
         /// </summary>
-        private void GetShowStatus(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetShowStatus(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 string busyStatustype = string.Empty;
-                string busyStatus = mapiCalendarobjtobj.BusyStatus.ToString();
+                string busyStatus = mapiCalendarobj.BusyStatus.ToString();
                 if (busyStatus == "Free")
                 {
                     busyStatustype = "free";
@@ -824,24 +824,24 @@ namespace GraphHandler
         /// Copies response-requested, has-attachments, sensitivity, hide-attendees, transaction id
         /// and change key from the item's MAPI properties.
         /// </summary>
-        private void GetProperty(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetProperty(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 string sensitivityStatustype = string.Empty;
-                if (mapiCalendarobjtobj.Properties.ContainsKey(6488075L))
+                if (mapiCalendarobj.Properties.ContainsKey(6488075L))
                 {
-                    eventPropertyobj.responseRequested = mapiCalendarobjtobj.Properties[6488075L].GetBoolean();
+                    eventPropertyobj.responseRequested = mapiCalendarobj.Properties[6488075L].GetBoolean();
                 }
-                if (mapiCalendarobjtobj.Properties.ContainsKey(236650507L))
+                if (mapiCalendarobj.Properties.ContainsKey(236650507L))
                 {
-                    eventPropertyobj.hasAttachments = mapiCalendarobjtobj.Properties[236650507L].GetBoolean();
+                    eventPropertyobj.hasAttachments = mapiCalendarobj.Properties[236650507L].GetBoolean();
                 }
-                if (mapiCalendarobjtobj.Properties.ContainsKey(3538947L))
+                if (mapiCalendarobj.Properties.ContainsKey(3538947L))
                 {
                     // Stored values 0 to 3 map to normal, personal, private and confidential. Any
                     // other value gives an empty sensitivity. A missing property gives normal.
-                    string sensitivityStatus = mapiCalendarobjtobj.Properties[3538947L].GetValue().ToString();
+                    string sensitivityStatus = mapiCalendarobj.Properties[3538947L].GetValue().ToString();
                     if (sensitivityStatus == "0")
                     {
                         sensitivityStatustype = "normal";
@@ -867,7 +867,7 @@ namespace GraphHandler
                 }
 
                 // Named properties are matched by descriptor name because they have no fixed tag.
-                foreach (var item in mapiCalendarobjtobj.Properties)
+                foreach (var item in mapiCalendarobj.Properties)
                 {
 
                     if (item.Value.Descriptor.Name == "HideAttendeeList")
@@ -909,21 +909,21 @@ namespace GraphHandler
         /// Converts the recurrence pattern and range. Items without a recurrence or pattern leave
         /// recurrence unset.
         /// </summary>
-        private void GetRecurrence(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetRecurrence(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 RecurrenceProperty recurrenceobj = new RecurrenceProperty();
-                if (mapiCalendarobjtobj.Recurrence != null)
+                if (mapiCalendarobj.Recurrence != null)
                 {
-                    if (mapiCalendarobjtobj.Recurrence.RecurrencePattern != null)
+                    if (mapiCalendarobj.Recurrence.RecurrencePattern != null)
                     {
                         recurrencePattern patternobj = new recurrencePattern();
-                        patternobj.firstDayOfWeek = mapiCalendarobjtobj.Recurrence.RecurrencePattern.WeekStartDay.ToString();
+                        patternobj.firstDayOfWeek = mapiCalendarobj.Recurrence.RecurrencePattern.WeekStartDay.ToString();
                         // PatternType names are translated below. Month and MonthNth change only
                         // when Frequency is Monthly or Yearly; otherwise the raw name is sent.
-                        patternobj.type = mapiCalendarobjtobj.Recurrence.RecurrencePattern.PatternType.ToString();
-                        string Frequency = mapiCalendarobjtobj.Recurrence.RecurrencePattern.Frequency.ToString();
+                        patternobj.type = mapiCalendarobj.Recurrence.RecurrencePattern.PatternType.ToString();
+                        string Frequency = mapiCalendarobj.Recurrence.RecurrencePattern.Frequency.ToString();
                         //Daily: 'daily',Weekly: 'weekly',Monthly: 'absoluteMonthly'or 'relativeMonthly',Yearly: 'absoluteYearly' or 'relativeYearly'
                         if (patternobj.type == "Day")
                         {
@@ -958,7 +958,7 @@ namespace GraphHandler
 
                         // Pattern subtypes expose different members, so each optional member is
                         // read through dynamic only after reflection shows it exists.
-                        dynamic recurrencePatternDyn = mapiCalendarobjtobj.Recurrence.RecurrencePattern;
+                        dynamic recurrencePatternDyn = mapiCalendarobj.Recurrence.RecurrencePattern;
                         
                         if (recurrencePatternDyn.GetType().GetProperty("Position") != null)
                         {
@@ -1000,7 +1000,7 @@ namespace GraphHandler
                         }
                         // The month always comes from the pattern's start date, whatever the
                         // pattern type.
-                        patternobj.month = mapiCalendarobjtobj.Recurrence.RecurrencePattern.StartDate.Month;
+                        patternobj.month = mapiCalendarobj.Recurrence.RecurrencePattern.StartDate.Month;
                         if (recurrencePatternDyn.GetType().GetProperty("Day") != null)
                         {
                             patternobj.dayOfMonth = (int)recurrencePatternDyn.Day;
@@ -1015,19 +1015,19 @@ namespace GraphHandler
                         recurrenceobj.pattern = patternobj;
 
                         recurrenceRange recurrenceobjRange = new recurrenceRange();
-                        recurrenceobjRange.startDate = mapiCalendarobjtobj.Recurrence.RecurrencePattern.StartDate.Date.ToString("yyyy-MM-dd");
-                        recurrenceobjRange.endDate = mapiCalendarobjtobj.Recurrence.RecurrencePattern.EndDate.ToString("yyyy-MM-dd");
+                        recurrenceobjRange.startDate = mapiCalendarobj.Recurrence.RecurrencePattern.StartDate.Date.ToString("yyyy-MM-dd");
+                        recurrenceobjRange.endDate = mapiCalendarobj.Recurrence.RecurrencePattern.EndDate.ToString("yyyy-MM-dd");
                         // The recurrence time zone is set only when the recurrence has a time zone
                         // definition.
-                        if (mapiCalendarobjtobj.Recurrence.AppointmentTimeZoneDefinitionRecur != null)
+                        if (mapiCalendarobj.Recurrence.AppointmentTimeZoneDefinitionRecur != null)
                         {
-                            if (mapiCalendarobjtobj.Recurrence != null)
+                            if (mapiCalendarobj.Recurrence != null)
                             {
-                                recurrenceobjRange.recurrenceTimeZone = mapiCalendarobjtobj.Recurrence.AppointmentTimeZoneDefinitionRecur.KeyName;
+                                recurrenceobjRange.recurrenceTimeZone = mapiCalendarobj.Recurrence.AppointmentTimeZoneDefinitionRecur.KeyName;
 
                             }
                         }
-                        var endType = mapiCalendarobjtobj.Recurrence.RecurrencePattern.EndType.ToString();
+                        var endType = mapiCalendarobj.Recurrence.RecurrencePattern.EndType.ToString();
                         if (endType == "NeverEnd")
                         {
                             recurrenceobjRange.type = "noEnd";
@@ -1042,7 +1042,7 @@ namespace GraphHandler
                         }
                         // The occurrence count is sent for every end type, not only for
                         // "numbered".
-                        recurrenceobjRange.numberOfOccurrences = (int)mapiCalendarobjtobj.Recurrence.RecurrencePattern.OccurrenceCount;
+                        recurrenceobjRange.numberOfOccurrences = (int)mapiCalendarobj.Recurrence.RecurrencePattern.OccurrenceCount;
                         recurrenceobj.range = recurrenceobjRange;
                         eventPropertyobj.recurrence = recurrenceobj;
                     }
@@ -1064,7 +1064,7 @@ namespace GraphHandler
         /// Locations come from the named "Locations" JSON property when it is present and not
         /// empty; otherwise the plain Location text becomes a single location.
         /// </summary>
-        private void GetLocations(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetLocations(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
@@ -1072,18 +1072,18 @@ namespace GraphHandler
                 List<Location> locationsList = new List<Location>();
                 eventPropertyobj.locations = new List<Location>();
                
-                foreach (var item in mapiCalendarobjtobj.Properties)
+                foreach (var item in mapiCalendarobj.Properties)
                 {
                     if (item.Value.Descriptor.Name == "Locations")
                     {
                         // Only the first "Locations" property is used, because both paths below
                         // leave the loop.
-                        var List = JsonConvert.DeserializeObject<List<DesrializeLoc>>(item.Value.GetValue().ToString());
-                        if(List.Count <= 0)
+                        var locationEntries = JsonConvert.DeserializeObject<List<DesrializeLoc>>(item.Value.GetValue().ToString());
+                        if(locationEntries.Count <= 0)
                         {
                             break;
                         }
-                        foreach(var res in List)
+                        foreach(var res in locationEntries)
                         {
                             Location locations = new Location();
                             locations.displayName = res.DisplayName;
@@ -1108,7 +1108,7 @@ namespace GraphHandler
                 }
                if(eventPropertyobj.locations.Count == 0)
                 {
-                    string LocationName = mapiCalendarobjtobj.Location;
+                    string LocationName = mapiCalendarobj.Location;
                     if(LocationName != string.Empty)
                     {
                         Location locations = new Location();
@@ -1184,12 +1184,12 @@ namespace GraphHandler
         /// Copies only the six named online-meeting properties, each under a fixed extended
         /// property id and with its raw value. Other properties are ignored.
         /// </summary>
-        private void GetSingleExtendedProperty(MapiCalendar mapiCalendarobjtobj, CEventProperty eventPropertyobj)
+        private void GetSingleExtendedProperty(MapiCalendar mapiCalendarobj, CEventProperty eventPropertyobj)
         {
             try
             {
                 List<SingleExtendedProperty> sinleExtendedPropertiesList = new List<SingleExtendedProperty>();
-                foreach (var item in mapiCalendarobjtobj.Properties)
+                foreach (var item in mapiCalendarobj.Properties)
                 {
                     // Each property has its own try, so one unreadable value does not drop the
                     // others.
@@ -1259,13 +1259,13 @@ namespace GraphHandler
         /// Adds every MAPI attachment as a file attachment with base64 content. An attachment that
         /// fails is logged and skipped.
         /// </summary>
-        private void GetAttachments(List<Attachments> attachments, MapiCalendar mapiCalendarobjtobj)
+        private void GetAttachments(List<Attachments> attachments, MapiCalendar mapiCalendarobj)
         {
             try
             {
-                if (mapiCalendarobjtobj.Attachments.Count > 0)
+                if (mapiCalendarobj.Attachments.Count > 0)
                 {
-                    foreach (MapiAttachment attachment in mapiCalendarobjtobj.Attachments)
+                    foreach (MapiAttachment attachment in mapiCalendarobj.Attachments)
                     {
                         try
                         {
