@@ -243,7 +243,7 @@ namespace GraphHandler
                 {
                     nextLink = "https://graph.microsoft.com/v1.0/users/" + UserEmail + "/contactFolders/" + strContactfolderId + "/childfolders?$top=999";
                 }
-                var nextLink1 = string.Empty;
+                var odataNextLink = string.Empty;
                 // The loop runs at least once and repeats only while the last page gave a
                 // nextLink; a failed page clears it and ends the loop.
                 do
@@ -271,20 +271,20 @@ namespace GraphHandler
                          });
                         if (resp.ContainsKey("@odata.nextLink"))
                         {
-                            nextLink1 = resp["@odata.nextLink"].ToString();
+                            odataNextLink = resp["@odata.nextLink"].ToString();
                             // The nextLink is a full URL with its own query, so it replaces the
                             // request URL whole.
-                            nextLink = nextLink1;
+                            nextLink = odataNextLink;
                         }
                         else
                         {
-                            nextLink1 = string.Empty;
+                            odataNextLink = string.Empty;
                             nextLink = "";
                         }
                     }
                     else
                     {
-                        nextLink1 = string.Empty;
+                        odataNextLink = string.Empty;
                         nextLink = "";
                         // A non-JSON error body throws here and skips the Error assignment; the
                         // catch logs it and the folders collected so far are returned.
@@ -297,7 +297,7 @@ namespace GraphHandler
                             strErrMsg + "StatusCode:" + strStatusCode + "\r\nStatusDescription:" + strStatusDescription;
                         objcGraphLogger.WriteMigrationLog(string.Format("Error Occur While Getting Contact Folders:  {0}  {1}", Error, DateTime.Now));
                     }
-                } while (!string.IsNullOrEmpty(nextLink1));
+                } while (!string.IsNullOrEmpty(odataNextLink));
             }
             catch (Exception ex)
             {
@@ -324,12 +324,12 @@ namespace GraphHandler
                 }                
                 // A null name is sent as an empty display name so the serialized body always
                 // carries the key.
-                string body1 = JsonConvert.SerializeObject(new { displayName = folderName ?? string.Empty });
+                string requestBody = JsonConvert.SerializeObject(new { displayName = folderName ?? string.Empty });
                 var client = new RestClient(applink);
                 var request = new RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Authorization", "Bearer " + accessToken);
                 request.AddParameter("Content-Type", "application/json");
-                request.AddParameter("application/json", body1, ParameterType.RequestBody);
+                request.AddParameter("application/json", requestBody, ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);                
                 if (response.IsSuccessful)
                 {                    
@@ -371,7 +371,7 @@ namespace GraphHandler
             try
             {
                 string requestBody = string.Empty;
-                int intUploadTime = 0;
+                int intRetryCount = 0;
                 bool blRetryCreateContact = false;
                 this.GetRequestBody(ContactMessage, ref requestBody);
                 // An empty body means GetRequestBody threw before serializing; nothing is posted
@@ -427,7 +427,7 @@ namespace GraphHandler
                             // The limit is checked before the counter increments, so a contact
                             // that keeps failing is posted six times (counter 0 to 5) before the
                             // loop stops.
-                            if(intUploadTime>=5)
+                            if(intRetryCount>=5)
                             {
                                 blRetryCreateContact = false;
                             }                           
@@ -435,8 +435,8 @@ namespace GraphHandler
                             // fails every time holds this thread for about 60 seconds (6 × 10 s)
                             // before returning false.
                             Thread.Sleep(10000);
-                            objcGraphLogger.WriteMigrationLog(string.Format("Error Occur While Creating Contact Retrying {0}: {1}", intUploadTime.ToString(), DateTime.Now));
-                            intUploadTime++;
+                            objcGraphLogger.WriteMigrationLog(string.Format("Error Occur While Creating Contact Retrying {0}: {1}", intRetryCount.ToString(), DateTime.Now));
+                            intRetryCount++;
                         }
                     }
                     while (blRetryCreateContact == true);

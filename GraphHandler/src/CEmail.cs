@@ -211,7 +211,7 @@ namespace GraphHandler
         public List<CMailFolderPropery> GetMailFolder(string AcessToken, string UserId, ref string folderId, ref string strErrorMessage)
         {
             CGraphLogger logger = CGraphLogger.GetInstance();
-            List<CMailFolderPropery> MialFolders = new List<CMailFolderPropery>();
+            List<CMailFolderPropery> MailFolders = new List<CMailFolderPropery>();
 
             try
             {
@@ -240,7 +240,7 @@ namespace GraphHandler
                         {
                             id = (string)userDetail["id"],
                             displayName = (string)userDetail["displayName"],
-                        }).ToList().ForEach(userDetail => MialFolders.Add(userDetail));
+                        }).ToList().ForEach(userDetail => MailFolders.Add(userDetail));
 
                         if (jObject.ContainsKey("@odata.nextLink"))
                         {
@@ -279,7 +279,7 @@ namespace GraphHandler
                 strErrorMessage = "Error Occur While Getting Email Folders " + "\r\n" + strMessage;
                 logger.WriteMigrationLog(string.Format("Error Occur While Getting Email Folders: {0}: {1}", strMessage, DateTime.Now));
             }
-            return MialFolders;
+            return MailFolders;
         }
 
         /// <summary>
@@ -584,9 +584,9 @@ namespace GraphHandler
                                             if (!string.IsNullOrEmpty(response.Content))
                                             {
                                                 //Getting Error Message
-                                                var jObject2 = JObject.Parse(response.Content);
-                                                string errorcode = jObject2["error"]["code"].ToString();
-                                                string message = jObject2["error"]["message"].ToString();
+                                                var errorJson = JObject.Parse(response.Content);
+                                                string errorcode = errorJson["error"]["code"].ToString();
+                                                string message = errorJson["error"]["message"].ToString();
                                                 ErrorMessage = "Error occur in attach file with Message \r\nErrorCode: " + errorcode + "\r\nErrorMessage: " + message;
                                                 // On throttling the wait starts at 60 seconds (10000
                                                 // * 6) and doubles each time: 60s, 120s, 240s, 480s.

@@ -31,16 +31,16 @@ namespace GraphHandler
                     string GroupUrl = "https://graph.microsoft.com/v1.0/groups?$top=999";
                     do
                     {
-                        RestClient Grouprequest = new RestClient(GroupUrl);
+                        RestClient GroupClient = new RestClient(GroupUrl);
                         RestRequest request = new RestRequest();
                         request.Method = Method.GET;
                         request.AddHeader("Authorization", "Bearer " + AccessToken);
-                        var GroupResonse = Grouprequest.Execute(request);
+                        var GroupResonse = GroupClient.Execute(request);
 
                         if (GroupResonse.IsSuccessful)
                         {
-                            Grouplist obj = JsonConvert.DeserializeObject<Grouplist>(GroupResonse.Content);
-                            foreach (var objgroups in obj.value)
+                            Grouplist groupPage = JsonConvert.DeserializeObject<Grouplist>(GroupResonse.Content);
+                            foreach (var objgroups in groupPage.value)
                             {
                                 // Security and distribution groups have an empty groupTypes list
                                 // and are skipped here.
@@ -57,9 +57,9 @@ namespace GraphHandler
                                 }
                             }
 
-                            if (obj.odatanextLink != null)
+                            if (groupPage.odatanextLink != null)
                             {
-                                ODataNextLink = obj.odatanextLink;
+                                ODataNextLink = groupPage.odatanextLink;
                                 // The next request goes to the server-given link; an empty
                                 // ODataNextLink ends the loop.
                                 GroupUrl = ODataNextLink;
@@ -88,13 +88,13 @@ namespace GraphHandler
                 // Builds a message from the whole inner exception chain plus the stack trace and
                 // returns it through strErrorMessage.
                 string errormessage = ex.Message;
-                Exception objEx = ex;
+                Exception outerException = ex;
                 while (ex.InnerException != null)
                 {                    
                     errormessage = errormessage + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                errormessage = errormessage + "StackTrace" + objEx.StackTrace;
+                errormessage = errormessage + "StackTrace" + outerException.StackTrace;
                 strErrorMessage = errormessage;
             }
             return GroupList;

@@ -37,24 +37,24 @@ namespace GraphHandler
         {
             try
             {
-                string m_strDestFilePath = string.Empty;
+                string strDestFilePath = string.Empty;
                 string strfileName = string.Empty;
-                m_strDestFilePath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "DupDb", "EDB",
+                strDestFilePath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "DupDb", "EDB",
                     m_strUserEmailId);
 
                 foreach (string folderName in FolderNameList)
                 {
-                    m_strDestFilePath = Path.Combine(m_strDestFilePath, folderName);
+                    strDestFilePath = Path.Combine(strDestFilePath, folderName);
                     strfileName =  folderName;
                 }
 
 
-                if (!Directory.Exists(m_strDestFilePath))
+                if (!Directory.Exists(strDestFilePath))
                 {
-                    Directory.CreateDirectory(m_strDestFilePath);
+                    Directory.CreateDirectory(strDestFilePath);
                 }
 
-                m_DbFilePath = Path.Combine(m_strDestFilePath, strfileName + "DupDb.db");
+                m_DbFilePath = Path.Combine(strDestFilePath, strfileName + "DupDb.db");
                 // Paths of 260 or more characters get the "\\?\" prefix to bypass the classic
                 // MAX_PATH limit. Directory creation above runs on the unprefixed path.
                 if (m_DbFilePath.Length >= 260)
@@ -77,12 +77,12 @@ namespace GraphHandler
             }
         }
 
-        private void ReplaceInvalidCharacters(ref string m_strUserEmailId)
+        private void ReplaceInvalidCharacters(ref string strUserEmailId)
         {
             try
             {
-                if (!string.IsNullOrEmpty(m_strUserEmailId))
-                    m_strUserEmailId = Path.GetInvalidFileNameChars().Aggregate(m_strUserEmailId, (current, c) => current.Replace(c.ToString(), "_"));
+                if (!string.IsNullOrEmpty(strUserEmailId))
+                    strUserEmailId = Path.GetInvalidFileNameChars().Aggregate(strUserEmailId, (current, c) => current.Replace(c.ToString(), "_"));
 
             }
             catch (Exception ex)

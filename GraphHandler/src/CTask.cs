@@ -19,7 +19,7 @@ namespace GraphHandler
             string toDoFolderId = string.Empty;
             try
             {
-                Boolean istrue = false;
+                Boolean bCreated = false;
                 string FolderName = string.Empty;
                 // The list name is built from the folder path: the first entry plus each later one
                 // in parentheses. For example ["Tasks","Home","Old"] gives "Tasks (Home) (Old)".
@@ -49,7 +49,7 @@ namespace GraphHandler
                 }
                 else
                 {
-                    CreateToDoList(AcessToken, UserEmail, FolderName, ref istrue, ref strErrorMessage, ref toDoFolderId);
+                    CreateToDoList(AcessToken, UserEmail, FolderName, ref bCreated, ref strErrorMessage, ref toDoFolderId);
                 }
                 // The destination name is reported only when an id was found or created. On
                 // failure the caller's value is left unchanged.
@@ -166,13 +166,13 @@ namespace GraphHandler
         /// </summary>
         public bool CreateTask(string userEmail, string accessToken, string taskListId, MapiTask TaskMessage, int UploadingTime, ref string Error)
         {
-            bool bFlag = false;
+            bool bResult = false;
             CGraphLogger Logger = CGraphLogger.GetInstance();
             try
             {
                 string RequestBody = "";
                 int iCountRetrying = 0;
-                Boolean bCondi = false;
+                Boolean bRetry = false;
                 List<TodoAttachments> attachments = new List<TodoAttachments>();
                 // The attachment list is filled as a side effect of building the body. Attachments
                 // are uploaded only after the task exists, because their URL needs the new task
@@ -192,9 +192,9 @@ namespace GraphHandler
                         var response = client.Execute(request);
                         if (response.IsSuccessful)
                         {
-                            bFlag = true;
+                            bResult = true;
                             Error = string.Empty;
-                            bCondi = false;
+                            bRetry = false;
                             string taskId = "";
                             var jo = JObject.Parse(response.Content);
                             // The id of the created task is read from the response. It is the only
@@ -203,7 +203,7 @@ namespace GraphHandler
 
                             if (attachments.Count > 0)
                             {
-                                // Attachment failures are appended to Error, but bFlag stays true.
+                                // Attachment failures are appended to Error, but bResult stays true.
                                 // The task counts as created even if some files did not upload,
                                 // and the appended text is still logged below.
                                 AttachFiles(attachments, userEmail, taskListId, taskId, accessToken, UploadingTime, ref Error);
@@ -211,17 +211,17 @@ namespace GraphHandler
                         }
                         else
                         {
-                            bFlag = false;
+                            bResult = false;
                             var o = JObject.Parse(response.Content);
                             var statusCode = response.StatusCode.ToString();
                             var statusDescription = response.StatusDescription.ToString();
                             var errorCode = o["error"]["code"].ToString();
                             var errorMessage = o["error"]["message"].ToString();
                             Error = "ErrorCode: " + errorCode + "\r\nErrorMessage: " + errorMessage + "\r\nStatusCode: " + statusCode + "\r\nStatusDescription: " + statusDescription;
-                            bCondi = true;
+                            bRetry = true;
                             if (iCountRetrying >= 2)
                             {
-                                bCondi = false;
+                                bRetry = false;
                             }
                             Logger.WriteMigrationLog( $"Error Occur While Creating Task Retrying: {iCountRetrying}: {DateTime.Now}");
                             // After a failed post the thread waits 10 seconds before the loop
@@ -229,7 +229,7 @@ namespace GraphHandler
                             System.Threading.Thread.Sleep(10000);
                             iCountRetrying++;
                         }
-                    } while (bCondi);
+                    } while (bRetry);
                 }
                 else
                 {
@@ -249,7 +249,7 @@ namespace GraphHandler
                 string strError = ex.Message;
                 Logger.WriteMigrationLog(string.Format("Error Occur While Creating Task : {0}: {1}", strError, DateTime.Now));
             }
-            return bFlag;
+            return bResult;
         }
         private void AttachFiles(List<TodoAttachments> attachments, string userEmail, string taskListId, string taskId, string accessToken, int uploadingTime, ref string error)
         {
@@ -589,7 +589,7 @@ namespace GraphHandler
                         // The pattern is read through dynamic and reflection, because the fields
                         // present differ by pattern class. Each one is read only when the runtime
                         // type declares it.
-                        dynamic cm = mapitaskobj.Recurrence;
+                        dynamic recurrencePatternDyn = mapitaskobj.Recurrence;
                         pattern.type = mapitaskobj.Recurrence.PatternType.ToString();
                         string frequency = mapitaskobj.Recurrence.Frequency.ToString();
                         // Enum names from the recurrence pattern are mapped to Graph pattern
@@ -603,12 +603,12 @@ namespace GraphHandler
                         {
                             pattern.type = "weekly";
                             pattern.firstDayOfWeek = mapitaskobj.Recurrence.WeekStartDay.ToString().ToLower();
-                            if (cm.GetType().GetProperty("DayOfWeek") != null)
+                            if (recurrencePatternDyn.GetType().GetProperty("DayOfWeek") != null)
                             {
                                 // A flags enum prints as a comma-and-space list, for example
                                 // "Monday, Wednesday". After lowering and splitting on commas,
                                 // entries after the first keep a leading space.
-                                pattern.daysOfWeek = cm.DayOfWeek.ToString().ToLower().Split(',');
+                                pattern.daysOfWeek = recurrencePatternDyn.DayOfWeek.ToString().ToLower().Split(',');
                             }
                         }
                         if (frequency == "Monthly")
@@ -616,18 +616,18 @@ namespace GraphHandler
                             if (pattern.type == "Month")
                             {
                                 pattern.type = "absoluteMonthly";
-                                if (cm.GetType().GetProperty("Day") != null)
+                                if (recurrencePatternDyn.GetType().GetProperty("Day") != null)
                                 {
-                                    pattern.dayOfMonth = (Int32)cm.Day;
+                                    pattern.dayOfMonth = (Int32)recurrencePatternDyn.Day;
                                 }
 
                             }
                             else if (pattern.type == "MonthNth")
                             {
                                 pattern.type = "relativeMonthly";
-                                if (cm.GetType().GetProperty("DayOfWeek") != null)
+                                if (recurrencePatternDyn.GetType().GetProperty("DayOfWeek") != null)
                                 {
-                                    pattern.daysOfWeek = cm.DayOfWeek.ToString().ToLower().Split(',');
+                                    pattern.daysOfWeek = recurrencePatternDyn.DayOfWeek.ToString().ToLower().Split(',');
                                 }
 
                             }
@@ -637,18 +637,18 @@ namespace GraphHandler
                             if (pattern.type == "Month")
                             {
                                 pattern.type = "absoluteYearly";
-                                if (cm.GetType().GetProperty("Day") != null)
+                                if (recurrencePatternDyn.GetType().GetProperty("Day") != null)
                                 {
-                                    pattern.dayOfMonth = (Int32)cm.Day;
+                                    pattern.dayOfMonth = (Int32)recurrencePatternDyn.Day;
                                 }
 
                             }
                             else if (pattern.type == "MonthNth")
                             {
                                 pattern.type = "relativeYearly";
-                                if (cm.GetType().GetProperty("DayOfWeek") != null)
+                                if (recurrencePatternDyn.GetType().GetProperty("DayOfWeek") != null)
                                 {
-                                    pattern.daysOfWeek = cm.DayOfWeek.ToString().ToLower().Split(',');
+                                    pattern.daysOfWeek = recurrencePatternDyn.DayOfWeek.ToString().ToLower().Split(',');
                                 }
 
                             }
@@ -656,35 +656,35 @@ namespace GraphHandler
                             // from 1 to 12.
                             pattern.month = mapitaskobj.Recurrence.StartDate.Month;
                         }
-                        if (cm.GetType().GetProperty("Position") != null)
+                        if (recurrencePatternDyn.GetType().GetProperty("Position") != null)
                         {
-                            dynamic pm = cm.Position.ToString();
+                            dynamic position = recurrencePatternDyn.Position.ToString();
                             // A position of None is treated as "first".
-                            if (pm == "None")
+                            if (position == "None")
                             {
                                 pattern.index = "first";
                             }
-                            else if (pm == "First")
+                            else if (position == "First")
                             {
                                 pattern.index = "first";
                             }
-                            else if (pm == "Second")
+                            else if (position == "Second")
                             {
                                 pattern.index = "second";
                             }
-                            else if (pm == "Third")
+                            else if (position == "Third")
                             {
                                 pattern.index = "third";
                             }
-                            else if (pm == "Fourth")
+                            else if (position == "Fourth")
                             {
                                 pattern.index = "fourth";
                             }
-                            else if (pm == "Fifth")
+                            else if (position == "Fifth")
                             {
                                 pattern.index = "fifth";
                             }
-                            else if (pm == "Last")
+                            else if (position == "Last")
                             {
                                 pattern.index = "last";
                             }
@@ -693,9 +693,9 @@ namespace GraphHandler
                         {
                             pattern.index = "first";
                         }
-                        if (cm.GetType().GetProperty("Period") != null)
+                        if (recurrencePatternDyn.GetType().GetProperty("Period") != null)
                         {
-                            pattern.interval = (Int32)cm.Period;
+                            pattern.interval = (Int32)recurrencePatternDyn.Period;
                         }
 
                         recurrenceRange range = new recurrenceRange();

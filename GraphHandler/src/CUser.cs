@@ -49,12 +49,12 @@ namespace GraphHandler
                                 // error.message; any other body throws here and is caught per
                                 // user.
                                 JObject jMailBoxSetting = JObject.Parse(response.Content);
-                                string strErrorMessage = jMailBoxSetting["error"]["code"].ToString();
+                                string strErrorCode = jMailBoxSetting["error"]["code"].ToString();
                                 string strErrorDesc = jMailBoxSetting["error"]["message"].ToString();
                                 // These two codes only mean the user has no usable mailbox, so
                                 // that user is skipped quietly. Any other code records an error,
                                 // but the loop still goes on.
-                                if (strErrorMessage != "MailboxNotEnabledForRESTAPI" && strErrorMessage != "Request_ResourceNotFound")
+                                if (strErrorCode != "MailboxNotEnabledForRESTAPI" && strErrorCode != "Request_ResourceNotFound")
                                 {
                                     strErorMessage = "Error: Failed\r\n" +
                                     "Error description: " + strErrorDesc;
@@ -62,11 +62,11 @@ namespace GraphHandler
                             }
 
                         }
-                        catch (Exception exyp)
+                        catch (Exception ex)
                         {
                             // Only the last failing user's message survives, because each failure
                             // overwrites the shared message.
-                            strErorMessage = exyp.Message;
+                            strErorMessage = ex.Message;
                         }
                     }
 
@@ -75,18 +75,18 @@ namespace GraphHandler
             catch(Exception e)
             {
                 strErorMessage = e.Message;
-                string strType = e.Message;
-                Exception e1 = e;
+                string strErrorDetail = e.Message;
+                Exception outerException = e;
                 // Walks the inner exceptions to build the log text; the stack trace is taken from
-                // the outermost exception, kept in e1.
+                // the outermost exception, kept in outerException.
                 while (e.InnerException != null)
                 {
 
-                    strType += e.InnerException.Message;
+                    strErrorDetail += e.InnerException.Message;
                     e = e.InnerException;
                 }
-                strType = strType + "StackTrace" + e1.StackTrace;
-                CGraphLogger.GetInstance().WriteMigrationLog(string.Format("Error Occur While Getting Retrieving mailbox user: {0}: {1}", strType, DateTime.Now));
+                strErrorDetail = strErrorDetail + "StackTrace" + outerException.StackTrace;
+                CGraphLogger.GetInstance().WriteMigrationLog(string.Format("Error Occur While Getting Retrieving mailbox user: {0}: {1}", strErrorDetail, DateTime.Now));
             }
             return lMailBoxUser;
         }
@@ -159,16 +159,16 @@ namespace GraphHandler
             catch (Exception e)
             {
                 strErorMessage = e.Message;
-                string strType = e.Message;
-                Exception e1 = e;
+                string strErrorDetail = e.Message;
+                Exception outerException = e;
                 while (e.InnerException != null)
                 {
                     
-                    strType += e.InnerException.Message;
+                    strErrorDetail += e.InnerException.Message;
                      e = e.InnerException;
                 }
-                strType = strType + "StackTrace" + e1.StackTrace;
-                CGraphLogger.GetInstance().WriteMigrationLog(string.Format("Error Occur While Getting Retrieving users: {0}: {1}", strType, DateTime.Now));
+                strErrorDetail = strErrorDetail + "StackTrace" + outerException.StackTrace;
+                CGraphLogger.GetInstance().WriteMigrationLog(string.Format("Error Occur While Getting Retrieving users: {0}: {1}", strErrorDetail, DateTime.Now));
             }
             return lUserDetails;
         }        
@@ -210,16 +210,16 @@ namespace GraphHandler
             catch (Exception e)
             {
                 strErorMessage = e.Message;
-                string strType = e.Message;
-                Exception e1 = e;
+                string strErrorDetail = e.Message;
+                Exception outerException = e;
                 while (e.InnerException != null)
                 {
 
-                    strType += e.InnerException.Message;
+                    strErrorDetail += e.InnerException.Message;
                     e = e.InnerException;
                 }
-                strType = strType + "StackTrace" + e1.StackTrace;
-                CGraphLogger.GetInstance().WriteMigrationLog(string.Format("Error Occur While Validating user: {0}: {1}", strType, DateTime.Now));
+                strErrorDetail = strErrorDetail + "StackTrace" + outerException.StackTrace;
+                CGraphLogger.GetInstance().WriteMigrationLog(string.Format("Error Occur While Validating user: {0}: {1}", strErrorDetail, DateTime.Now));
             }
             return cUserDetail;
        }
@@ -244,11 +244,11 @@ namespace GraphHandler
                 else
                 {
                     JObject jMailBoxSetting = JObject.Parse(response.Content);
-                    string strErrorMessage = jMailBoxSetting["error"]["code"].ToString();
+                    string strErrorCode = jMailBoxSetting["error"]["code"].ToString();
                     string strErrorDesc = jMailBoxSetting["error"]["message"].ToString();
-                    if (strErrorMessage == "MailboxNotEnabledForRESTAPI" || strErrorMessage == "Request_ResourceNotFound")
+                    if (strErrorCode == "MailboxNotEnabledForRESTAPI" || strErrorCode == "Request_ResourceNotFound")
                     {
-                        strErorMessage = "Error_Code: " + strErrorMessage + "\r\n" +
+                        strErorMessage = "Error_Code: " + strErrorCode + "\r\n" +
                   "Error_Message: " + strErrorDesc;
                     }
                     else
@@ -259,19 +259,19 @@ namespace GraphHandler
                 }
 
             }
-            catch (Exception exyp)
+            catch (Exception ex)
             {
-                strErorMessage = exyp.Message;
-                string strType = exyp.Message;
-                Exception e1 = exyp;
-                while (exyp.InnerException != null)
+                strErorMessage = ex.Message;
+                string strErrorDetail = ex.Message;
+                Exception outerException = ex;
+                while (ex.InnerException != null)
                 {
 
-                    strType += exyp.InnerException.Message;
-                    exyp = exyp.InnerException;
+                    strErrorDetail += ex.InnerException.Message;
+                    ex = ex.InnerException;
                 }
-                strType = strType + "StackTrace" + e1.StackTrace;
-                CGraphLogger.GetInstance().WriteMigrationLog(string.Format("Error Occur While Validating  MAILBOX user: {0}: {1}", strType, DateTime.Now));
+                strErrorDetail = strErrorDetail + "StackTrace" + outerException.StackTrace;
+                CGraphLogger.GetInstance().WriteMigrationLog(string.Format("Error Occur While Validating  MAILBOX user: {0}: {1}", strErrorDetail, DateTime.Now));
             }
             return false;
         }

@@ -19,7 +19,7 @@ namespace GraphHandler
     internal class CreateConnectionEWS
     {
         const string m_strScope = "https://outlook.office365.com/.default";
-        const string m_strEWSScope = "https://outlook.office365.com/EWS/Exchange.asmx";
+        const string m_strEWSUrl = "https://outlook.office365.com/EWS/Exchange.asmx";
 
         private Credentials m_Cred;
         private DateTime m_dtIEWSGetTime;
@@ -115,7 +115,7 @@ namespace GraphHandler
                 {
                     try
                     {
-                        client = EWSClient.GetEWSClient(m_strEWSScope, credential);
+                        client = EWSClient.GetEWSClient(m_strEWSUrl, credential);
                         break;
                     }
                     catch (Exception ex)
@@ -164,7 +164,7 @@ namespace GraphHandler
                 // No network call happens here, so token or mailbox problems surface on first use,
                 // not in this method.
                 ExchangeService service = new ExchangeService();
-                service.Url = new Uri(m_strEWSScope);
+                service.Url = new Uri(m_strEWSUrl);
                 service.Credentials = new OAuthCredentials(strAccessToken);
                 // Impersonation by SMTP address makes requests act as strMailbox under the app
                 // token.

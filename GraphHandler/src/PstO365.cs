@@ -261,8 +261,8 @@ namespace GraphHandler
                         Thread.Sleep(5000);
                         try
                         {
-                            Aspose.Email.MailMessage message1 = message.ToMailMessage(new Aspose.Email.Mapi.MailConversionOptions() { ConvertAsTnef = true });
-                            desIEWSClient.AppendMessage(strDesCalendarFolUri, message1);
+                            Aspose.Email.MailMessage mailMessage = message.ToMailMessage(new Aspose.Email.Mapi.MailConversionOptions() { ConvertAsTnef = true });
+                            desIEWSClient.AppendMessage(strDesCalendarFolUri, mailMessage);
                             return true;
                         }
                         catch (Exception exp2)
@@ -272,8 +272,8 @@ namespace GraphHandler
 
                             try
                             {
-                                Aspose.Email.MailMessage message1 = message.ToMailMessage(new Aspose.Email.Mapi.MailConversionOptions() { ConvertAsTnef = true });
-                                string strUri = desIEWSClient.AppendMessage(message1);
+                                Aspose.Email.MailMessage mailMessage = message.ToMailMessage(new Aspose.Email.Mapi.MailConversionOptions() { ConvertAsTnef = true });
+                                string strUri = desIEWSClient.AppendMessage(mailMessage);
                                 desIEWSClient.MoveItem(strUri, strDesCalendarFolUri);
                                 return true;
                             }
@@ -358,8 +358,8 @@ namespace GraphHandler
                         Thread.Sleep(5000);
                         try
                         {
-                            Aspose.Email.MailMessage message1 = message.ToMailMessage(new Aspose.Email.Mapi.MailConversionOptions() { ConvertAsTnef = true });
-                            desIEWSClient.AppendMessage(strDesTaskFolUri, message1);
+                            Aspose.Email.MailMessage mailMessage = message.ToMailMessage(new Aspose.Email.Mapi.MailConversionOptions() { ConvertAsTnef = true });
+                            desIEWSClient.AppendMessage(strDesTaskFolUri, mailMessage);
                             return true;
                         }
                         catch (Exception)
@@ -368,8 +368,8 @@ namespace GraphHandler
 
                             try
                             {
-                                Aspose.Email.MailMessage message1 = message.ToMailMessage(new Aspose.Email.Mapi.MailConversionOptions() { ConvertAsTnef = true });
-                                string strUri = desIEWSClient.AppendMessage(message1);
+                                Aspose.Email.MailMessage mailMessage = message.ToMailMessage(new Aspose.Email.Mapi.MailConversionOptions() { ConvertAsTnef = true });
+                                string strUri = desIEWSClient.AppendMessage(mailMessage);
                                 desIEWSClient.MoveItem(strUri, strDesTaskFolUri);
                                 return true;
                             }
