@@ -112,11 +112,11 @@ namespace DataWriting
 
                     // Columns are id, mail, displayName with no header, mirroring the user
                     // export's layout.
-                    foreach (var _UserDetail in lGroupDetails)
+                    foreach (var _GroupDetail in lGroupDetails)
                     {
-                        csv.WriteField(_UserDetail.id);
-                        csv.WriteField(_UserDetail.mail);
-                        csv.WriteField(_UserDetail.displayName);
+                        csv.WriteField(_GroupDetail.id);
+                        csv.WriteField(_GroupDetail.mail);
+                        csv.WriteField(_GroupDetail.displayName);
                         csv.NextRecord();
                     }
                 }
