@@ -7,7 +7,7 @@ namespace logHandler
     public class CLogger
     {
         string m_strErrorLogFilePath;
-        string m_strProcessInfolofFilePath;
+        string m_strProcessInfoLogFilePath;
         /// <summary>
         /// Paths are fixed when the first instance is built, so every entry in one run goes to the
         /// same two files, named after that start time.
@@ -30,13 +30,13 @@ namespace logHandler
 
             m_strErrorLogFilePath = Path.Combine(m_strErrorLogFilePath, "ErrorLog_" + strDate + ".txt");
 
-            m_strProcessInfolofFilePath = System.Windows.Forms.Application.ExecutablePath;
-            m_strProcessInfolofFilePath = Path.GetDirectoryName(m_strProcessInfolofFilePath);
-            m_strProcessInfolofFilePath = Path.Combine(m_strProcessInfolofFilePath, "Log");
-            m_strProcessInfolofFilePath = Path.Combine(m_strProcessInfolofFilePath, "ProcessInfoLog");
+            m_strProcessInfoLogFilePath = System.Windows.Forms.Application.ExecutablePath;
+            m_strProcessInfoLogFilePath = Path.GetDirectoryName(m_strProcessInfoLogFilePath);
+            m_strProcessInfoLogFilePath = Path.Combine(m_strProcessInfoLogFilePath, "Log");
+            m_strProcessInfoLogFilePath = Path.Combine(m_strProcessInfoLogFilePath, "ProcessInfoLog");
             // The time is read again here, so this name can differ by a second from the error log
             // name if the clock ticks between the two reads.
-            m_strProcessInfolofFilePath = Path.Combine(m_strProcessInfolofFilePath, "proInfoLog_" + DateTime.Now.ToString().Replace("/", "-").Replace(":", "_") + ".txt");
+            m_strProcessInfoLogFilePath = Path.Combine(m_strProcessInfoLogFilePath, "proInfoLog_" + DateTime.Now.ToString().Replace("/", "-").Replace(":", "_") + ".txt");
         }
         public static CLogger GetInstance()
         {
@@ -55,15 +55,12 @@ namespace logHandler
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(m_strErrorLogFilePath));
                 }
-                string strFileNmae = m_strErrorLogFilePath;
-                                  
                 // Writes an entry like "[time] [Form1.cs_Load(42)]  [text]". Only the file name of
                 // the caller is kept, not its folder.
-                WriteMessage(strFileNmae, string.Format("[{0}] [{1}_{2}({3})]  [{4}] ", DateTime.Now,  Path.GetFileName(file), member, line, strMessage));
+                WriteMessage(m_strErrorLogFilePath, string.Format("[{0}] [{1}_{2}({3})]  [{4}] ", DateTime.Now,  Path.GetFileName(file), member, line, strMessage));
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str = e.Message;
             }
 
         }
@@ -78,9 +75,8 @@ namespace logHandler
 
                 WriteMessage(strPath, strMessage);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str = e.Message;
             }
 
         }
@@ -88,15 +84,14 @@ namespace logHandler
         {
             try
             {
-                if (!Directory.Exists(Path.GetDirectoryName(m_strProcessInfolofFilePath)))
+                if (!Directory.Exists(Path.GetDirectoryName(m_strProcessInfoLogFilePath)))
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(m_strProcessInfolofFilePath));
+                    Directory.CreateDirectory(Path.GetDirectoryName(m_strProcessInfoLogFilePath));
                 }
-                WriteMessage(m_strProcessInfolofFilePath, strMessage);
+                WriteMessage(m_strProcessInfoLogFilePath, strMessage);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str = e.Message;
             }
 
         }
@@ -116,9 +111,8 @@ namespace logHandler
                     sw.Flush();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str = e.Message;
             }
 
         }
@@ -147,9 +141,8 @@ namespace logHandler
                 }
                 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str = e.Message;
             }
 
         }
