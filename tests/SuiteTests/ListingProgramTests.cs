@@ -8,7 +8,7 @@ namespace SuiteTests
     /// <summary>O365GraphHandlerExe as it is started: users, mailboxes and group mailboxes to CSV.</summary>
     public class ListingProgramTests
     {
-        static readonly string Exe = Path.Combine(Suite.Root, "006_O365GraphHandlerExe", "bin", "Debug", "net48", "O365GraphHandlerExe.exe");
+        static readonly string Exe = Path.Combine(Suite.Root, "O365GraphHandlerExe", "bin", "Debug", "net48", "O365GraphHandlerExe.exe");
 
         static string[] RunListing(int operation, string secret, out int exitCode, out string status)
         {
