@@ -265,9 +265,8 @@ namespace O365GraphHandlerExe
                     ExitCode = 8;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string Message = ex.Message;
             }
         }
 
@@ -323,9 +322,8 @@ namespace O365GraphHandlerExe
                     return;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string Message = ex.Message;
             }
         }
 
@@ -356,16 +354,14 @@ namespace O365GraphHandlerExe
             catch (Exception ex)
             {
                 string strErrorMessage = ex.Message;
-                Exception taskDetailException = ex;
+                Exception outerException = ex;
                 while (ex.InnerException != null)
                 {
                     strErrorMessage += ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                strErrorMessage = strErrorMessage + "StackTrace" + taskDetailException.StackTrace;
-                // The last argument is a fixed location tag passed to the error log. It is not
-                // derived from the current source position.
-                CLogger.GetInstance().WriteErrorLog(strErrorMessage, "D:\\Projects\\ProjectAtSVN223\\srcOfCloudBackup\\OtherProjects\\KERNEL EXCHANGE SUITE 365\\Office565Graph\\MSG_To_Office365\\O365GraphHandlerExe\\Program.cs", "GetOperationType", 316);
+                strErrorMessage = strErrorMessage + "StackTrace" + outerException.StackTrace;
+                CLogger.GetInstance().WriteErrorLog(strErrorMessage);
             }
             
             return eOpeType;
