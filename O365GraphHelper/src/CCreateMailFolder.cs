@@ -102,7 +102,7 @@ namespace O365GraphHelper
             {
                 strErrMsg = ex.Message;
                 string sMessageDetail = ex.Message;
-                Exception inmost = ex;
+                Exception outerException = ex;
                 // Walks down to the innermost exception, adding each message to the detail text.
                 // The stack trace used is the outermost one's.
                 while (ex.InnerException != null)
@@ -110,7 +110,7 @@ namespace O365GraphHelper
                     sMessageDetail = sMessageDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                sMessageDetail += "StackTrace" + inmost.StackTrace;
+                sMessageDetail += "StackTrace" + outerException.StackTrace;
                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
                 return false;
             }

@@ -85,8 +85,8 @@ namespace O365GraphHelper
                                 // strErrorMessage is replaced with the generic text the caller
                                 // sees.
                                 strErrorMessage = "Error_Code: " + scode + "\r\n" + "Error_Message: " + sMessage;
-                                string sMessage1 = "Status: Failed" + "\r\n" + "Status_Message: " + sMessage;
-                                CLogger.GetInstance().WriteErrorInfoLog(sMessage1, strStatusFilePath);
+                                string sStatusMessage = "Status: Failed" + "\r\n" + "Status_Message: " + sMessage;
+                                CLogger.GetInstance().WriteErrorInfoLog(sStatusMessage, strStatusFilePath);
                                 CLogger.GetInstance().processInfoLog("failed to  retrieve group mailbox of Orgnization" + strErrorMessage);
                                 CLogger.GetInstance().WriteErrorLog(strErrorMessage);
                                 strErrorMessage = "Error while retrieving Group MailBox";
@@ -106,13 +106,13 @@ namespace O365GraphHelper
             {
                 strErrorMessage = ex.Message;
                 string sMessageDetail = ex.Message;
-                Exception inmost = ex;
+                Exception outerException = ex;
                 while (ex.InnerException != null)
                 {
                     sMessageDetail = sMessageDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                sMessageDetail += "StackTrace" + inmost.StackTrace;
+                sMessageDetail += "StackTrace" + outerException.StackTrace;
                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
             }
             return ocGroupDetails;

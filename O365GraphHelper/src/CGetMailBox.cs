@@ -110,13 +110,13 @@ namespace O365GraphHelper
             {
                 strErrMsg = ex.Message;
                 string sMessageDetail = ex.Message;
-                Exception inmost = ex;
+                Exception outerException = ex;
                 while (ex.InnerException != null)
                 {
                     sMessageDetail = sMessageDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                sMessageDetail += "StackTrace" + inmost.StackTrace;
+                sMessageDetail += "StackTrace" + outerException.StackTrace;
 
                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
             }
@@ -180,8 +180,8 @@ namespace O365GraphHelper
                                     {
                                         // Any other error code sets the shared error message, but
                                         // the loop still goes on to the next user.
-                                        string sMessage1 = "Status: Failed" + "\r\n" + "Status_Message: " + sMessage;
-                                        CLogger.GetInstance().WriteErrorInfoLog(sMessage1, strErrorFilePath);
+                                        string sStatusMessage = "Status: Failed" + "\r\n" + "Status_Message: " + sMessage;
+                                        CLogger.GetInstance().WriteErrorInfoLog(sStatusMessage, strErrorFilePath);
                                         strErrMsg = "Error while retrieving MailBox";
                                     }
                                 }
@@ -190,13 +190,13 @@ namespace O365GraphHelper
                             {
                                 strErrMsg = ex.Message;
                                 string sMessageDetail = ex.Message;
-                                Exception inmost = ex;
+                                Exception outerException = ex;
                                 while (ex.InnerException != null)
                                 {
                                     sMessageDetail = sMessageDetail + ex.InnerException.Message;
                                     ex = ex.InnerException;
                                 }
-                                sMessageDetail += "StackTrace" + inmost.StackTrace;
+                                sMessageDetail += "StackTrace" + outerException.StackTrace;
                                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
                             } 
                         }
@@ -207,13 +207,13 @@ namespace O365GraphHelper
             {
                 strErrMsg = ex.Message;
                 string sMessageDetail = ex.Message;
-                Exception inmost = ex;
+                Exception outerException = ex;
                 while (ex.InnerException != null)
                 {
                     sMessageDetail = sMessageDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                sMessageDetail += "StackTrace" + inmost.StackTrace;
+                sMessageDetail += "StackTrace" + outerException.StackTrace;
 
                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
             } 

@@ -100,7 +100,7 @@ namespace O365GraphHelper
             {
                 strErrMsg = ex.Message;
                 string sMessageDetail = ex.Message;
-                Exception inmost = ex;
+                Exception outerException = ex;
                 // Adds each inner exception's message in turn. The stack trace comes from the
                 // outermost exception.
                 while (ex.InnerException != null)
@@ -108,7 +108,7 @@ namespace O365GraphHelper
                     sMessageDetail = sMessageDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                sMessageDetail += "StackTrace" + inmost.StackTrace;
+                sMessageDetail += "StackTrace" + outerException.StackTrace;
                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
                 return false;
             }

@@ -86,8 +86,8 @@ namespace O365GraphHelper
                             // Code and message are logged in full, then replaced with a generic
                             // message for the caller.
                             strErrMsg= "Error_Code: " + scode + "\r\n" + "Error_Message: " + sMessage;
-                            string sMessage1 = "Status: Failed" + "\r\n" + "Status_Message: " + sMessage;
-                            CLogger.GetInstance().WriteErrorInfoLog(sMessage1, strErrorFilePath);
+                            string sStatusMessage = "Status: Failed" + "\r\n" + "Status_Message: " + sMessage;
+                            CLogger.GetInstance().WriteErrorInfoLog(sStatusMessage, strErrorFilePath);
                             CLogger.GetInstance().processInfoLog("failed to retrieve Users: " + strErrMsg);
                             CLogger.GetInstance().WriteErrorLog(strErrMsg);
                             strErrMsg = "Error while retrieving Users of Orgnization";
@@ -105,7 +105,7 @@ namespace O365GraphHelper
             {
                 strErrMsg = ex.Message;
                 string sMessageDetail = ex.Message;
-                Exception inmost = ex;
+                Exception outerException = ex;
                 // Adds each inner exception's message to the detail text. The stack trace logged
                 // is the outermost exception's.
                 while (ex.InnerException != null)
@@ -113,7 +113,7 @@ namespace O365GraphHelper
                     sMessageDetail = sMessageDetail + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
-                sMessageDetail += "StackTrace" + inmost.StackTrace;
+                sMessageDetail += "StackTrace" + outerException.StackTrace;
                 CLogger.GetInstance().WriteErrorLog(sMessageDetail);
             }
             return lUserDetails;
