@@ -13,8 +13,8 @@ using Xunit;
 namespace SuiteTests
 {
     /// <summary>
-    /// The migration program (001): Main stops at the licence check, and the Graph migration
-    /// behind it moves a scanner's tree of .msg files into a mailbox of the stand-in.
+    /// The migration program (MsgToEWSMigrator): Main stops at the licence check, and the Graph
+    /// migration behind it moves a scanner's tree of .msg files into a mailbox of the stand-in.
     /// </summary>
     public class MigrationTests
     {
